@@ -1,5 +1,5 @@
 using System;
-using jalvoLio.Events.Metrics;
+using static jalvoLio.Events.Metrics;
 
 namespace jalvoLio.Events
 {

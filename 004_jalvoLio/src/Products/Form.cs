@@ -2,8 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using jalvoLio.Events.Form;
-using jalvoLio.Events.Metrics;
 
 namespace jalvoLio.Products
 {
