@@ -53,6 +53,7 @@ namespace Backend
                 await next();
             });
             _app.MapGet("/pressengine/livetile", LiveTile);
+            MapContent();
         }
 
         public static JsonArray ReadData(string file)
