@@ -1,5 +1,5 @@
 using jalvoLio;
-using jalvoLio.Events.Applications;
+using static jalvoLio.Events.Applications;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -7,8 +7,8 @@ using System.Windows;
 namespace Cytedex
 {
     /// <summary>
-    /// Sends jalvoLio start and view events. Initialize is not called anywhere here, so the meter
-    /// settings stay unset unless it is invoked elsewhere.
+    /// Sends jalvoLio start and view events. Each start event first applies the meter settings
+    /// through Initialize.
     /// </summary>
     public class jalvoLioTracker
     {
@@ -64,6 +64,7 @@ namespace Cytedex
         {
             try
             {
+                Initialize();
                 DAx.Meter.notify(EventType.Start, new Dictionary<string, string>());
             }
             catch (Exception)

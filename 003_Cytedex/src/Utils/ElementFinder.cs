@@ -5,14 +5,14 @@ using System.Windows.Media;
 
 namespace Cytedex.Utils
 {
-    class ElementFinder
+    static class ElementFinder
     {
         /// <summary>
         /// Depth-first search that returns the first element, including the start element, whose
         /// exact runtime type equals the given type; subclasses do not match. Returns null when
         /// nothing matches.
         /// </summary>
-        public static FrameworkElement GetDescendantByType(FrameworkElement element, Type type)
+        public static FrameworkElement GetDescendantByType(this FrameworkElement element, Type type)
         {
             if (element == null)
                 return null;

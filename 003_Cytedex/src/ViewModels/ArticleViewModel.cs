@@ -110,7 +110,7 @@ namespace Cytedex.ViewModels
 
             return new Media
             {
-                Type = System.Enum.GetName(typeof(ArticleVideo.VideoType), video.Type),
+                Type = System.Enum.GetName(typeof(ArticleVideo.VideoType), video.Type).ToLower(),
                 MediaId = video.Id,
                 Thumbnail = thumbnailUrl
             };
@@ -118,8 +118,8 @@ namespace Cytedex.ViewModels
 
         public static void OnVideoClicked(Media media)
         {
-            // Type must be a VideoType name, or Enum.Parse throws.
-            ArticleVideo.VideoType videoType = (ArticleVideo.VideoType)System.Enum.Parse(typeof(ArticleVideo.VideoType), media.Type);
+            // Type is a VideoType name in lower case, so it is parsed ignoring case.
+            ArticleVideo.VideoType videoType = (ArticleVideo.VideoType)System.Enum.Parse(typeof(ArticleVideo.VideoType), media.Type, true);
 
             if (videoType == ArticleVideo.VideoType.Arkena)
             {

@@ -131,12 +131,12 @@ namespace Cytedex.Views
         }
 
         /// <summary>
-        /// The flick is tested against Orientation.Vertical, yet horizontal velocity decides the
-        /// direction. Speeds from -350 to 350 raise no event but are still marked handled.
+        /// A sideways flick moves between articles, its horizontal velocity deciding the direction.
+        /// Speeds from -350 to 350 raise no event but are still marked handled.
         /// </summary>
         void GestureListener_Flick(object sender, FlickGestureEventArgs e)
         {
-            if (e.Direction == Orientation.Vertical)
+            if (e.Direction == Orientation.Horizontal)
             {
                 if (e.HorizontalVelocity < -MIN_HORIZONTAL_FLICK_VELOCITY) 
                 {

@@ -8,7 +8,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using RaltaZa.Controls;
 using PressEngine;
 using System.Collections.ObjectModel;
 using Cytedex.Utils;
@@ -125,7 +124,7 @@ namespace Cytedex.Views
         /// </summary>
         protected void FlickEventHandler(object sender, FlickEventArgs args)
         {
-            if ((args.Direction == Direction.Left))
+            if ((args.Direction == FlickEventArgs.FlickDirection.LEFT))
             {
                 if (sectionsPivot.SelectedIndex + 1 < sectionsPivot.Items.Count)
                 {

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using RaltaZa.Controls;
 using PressEngine;
 using Cytedex.Utils;
 using System.ComponentModel;

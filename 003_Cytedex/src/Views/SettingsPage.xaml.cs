@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using Cytedex.Resources;
 using PressEngine;
 using Cytedex.Views;
 

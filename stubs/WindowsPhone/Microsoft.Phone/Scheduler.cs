@@ -1,5 +1,7 @@
-// Stand-in for the Windows Phone 8 SDK: Microsoft.Phone.Scheduler, the background agent and its task.
+// Stand-in for the Windows Phone 8 SDK: Microsoft.Phone.Scheduler, the background agent and its task, and the
+// phone's list of scheduled actions (ScheduledActionService), kept in memory.
 using System;
+using System.Collections.Generic;
 
 namespace Microsoft.Phone.Scheduler
 {
@@ -26,6 +28,47 @@ namespace Microsoft.Phone.Scheduler
     {
         public PeriodicTask(string name) : base(name)
         {
+        }
+    }
+
+    public static class ScheduledActionService
+    {
+        private static readonly Dictionary<string, ScheduledAction> _actions = new Dictionary<string, ScheduledAction>();
+
+        public static void Add(ScheduledAction action)
+        {
+            lock (_actions)
+            {
+                if (_actions.ContainsKey(action.Name))
+                    throw new InvalidOperationException("BNS Error: The action already exists.");
+                _actions.Add(action.Name, action);
+            }
+        }
+
+        public static ScheduledAction Find(string name)
+        {
+            lock (_actions)
+            {
+                ScheduledAction action;
+                return _actions.TryGetValue(name, out action) ? action : null;
+            }
+        }
+
+        public static void Remove(string name)
+        {
+            lock (_actions)
+            {
+                if (!_actions.Remove(name))
+                    throw new InvalidOperationException("BNS Error: The action does not exist.");
+            }
+        }
+
+        public static void Replace(ScheduledAction action)
+        {
+            lock (_actions)
+            {
+                _actions[action.Name] = action;
+            }
         }
     }
 

@@ -37,6 +37,14 @@ namespace System.IO.IsolatedStorage
             return ContainsKey(key);
         }
 
+        public bool TryGetValue<T>(string key, out T value)
+        {
+            object stored;
+            bool found = base.TryGetValue(key, out stored) && stored is T;
+            value = found ? (T)stored : default(T);
+            return found;
+        }
+
         private static IsolatedStorageSettings Load()
         {
             var settings = new IsolatedStorageSettings();

@@ -96,3 +96,35 @@ namespace System.Windows.Threading
         }
     }
 }
+
+namespace System.Windows.Threading
+{
+    /// <summary>Ticks on the UI thread every Interval while started.</summary>
+    public class DispatcherTimer
+    {
+        private System.Threading.Timer _timer;
+
+        public TimeSpan Interval { get; set; }
+        public bool IsEnabled { get { return _timer != null; } }
+
+        public event EventHandler Tick;
+
+        public void Start()
+        {
+            Stop();
+            System.Threading.Timer timer = null;
+            timer = new System.Threading.Timer(_ => Deployment.Current.Dispatcher.BeginInvoke(() =>
+            {
+                if (_timer == timer)
+                    Tick?.Invoke(this, EventArgs.Empty);
+            }), null, Interval, Interval);
+            _timer = timer;
+        }
+
+        public void Stop()
+        {
+            _timer?.Dispose();
+            _timer = null;
+        }
+    }
+}

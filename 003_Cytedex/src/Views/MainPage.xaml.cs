@@ -40,6 +40,7 @@ namespace Cytedex
             App.PressEngine.LatestSection().Articles.CollectionChanged += NotifyCollectionChangedEventHandler;
 
             categoryList.ItemsSource = App.PressEngine.SectionsForCategoriesPage();
+            financeList.FinanceData = App.PressEngine.FinanceData;
             dailyPaperItem.DailyPaperSelected += dailyPaperItem_DailyPaperSelected;
 
             App.PressEngine.IsLoadingChanged += () => HandleLoadStateChanged();

@@ -1,0 +1,264 @@
+// Stand-in for the phone: it does the phone's part for the app. It starts the backend stand-in and points the
+// network at it, reads the app's manifest, creates App, raises Launching, opens the start page, and then takes
+// the user's commands (see Do).
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Xml.Linq;
+using Backend;
+using Cytedex;
+using Microsoft.Phone;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Notification;
+using Microsoft.Phone.Scheduler;
+using Microsoft.Phone.Shell;
+
+namespace PhoneHost
+{
+    public class Phone
+    {
+        public const string Commands = "commands: open <uri> | back | tap <name> [<item index>] | appbar <text> | answer <left|right> | toast <param> [<title>] | agent | follow <url> | show | tiles | quit";
+
+        public BackendServer Backend { get; private set; }
+        public App App { get; private set; }
+        public XElement Manifest { get; private set; }
+
+        public PhoneApplicationFrame Frame
+        {
+            get { return (PhoneApplicationFrame)App.RootFrame; }
+        }
+
+        public PhoneApplicationPage Page
+        {
+            get { return Frame.Content as PhoneApplicationPage; }
+        }
+
+        /// <summary>Starts the app as the phone does when the user taps its tile.</summary>
+        public static Phone Start(BackendServer backend = null)
+        {
+            var phone = new Phone { Backend = backend ?? new BackendServer().Start() };
+            phone.Backend.UseAsProxy();
+            using (var manifest = typeof(App).Assembly.GetManifestResourceStream("Properties/WMAppManifest.xml"))
+            {
+                phone.Manifest = XElement.Load(manifest);
+            }
+            string startPage = (string)phone.Manifest.Descendants().First(e => e.Name.LocalName == "DefaultTask").Attribute("NavigationPage");
+            phone.OnUi(() =>
+            {
+                phone.App = new App();
+                PhoneApplicationService.Current.RaiseLaunching();
+                phone.App.RootFrame.Navigate(new Uri("/" + startPage, UriKind.Relative));
+            });
+            phone.Settle();
+            return phone;
+        }
+
+        /// <summary>Runs action on the UI thread and waits for it.</summary>
+        public T OnUi<T>(Func<T> action)
+        {
+            var done = new TaskCompletionSource<T>();
+            Deployment.Current.Dispatcher.BeginInvoke(() =>
+            {
+                try
+                {
+                    done.SetResult(action());
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            });
+            return done.Task.GetAwaiter().GetResult();
+        }
+
+        public void OnUi(Action action)
+        {
+            OnUi(() => { action(); return true; });
+        }
+
+        /// <summary>Waits until the app has been quiet for a while: no feed loading, nothing left on the UI thread.</summary>
+        public void Settle()
+        {
+            var watch = Stopwatch.StartNew();
+            for (int quiet = 0; quiet < 4 && watch.ElapsedMilliseconds < 15000; )
+            {
+                Thread.Sleep(100);
+                quiet = OnUi(() => App.PressEngine.IsLoading()) ? 0 : quiet + 1;
+            }
+        }
+
+        /// <summary>One command of the user's; the answer is what the phone shows.</summary>
+        public string Do(string command)
+        {
+            string[] words = command.Split(' ', 2);
+            string argument = words.Length > 1 ? words[1].Trim() : "";
+            string answer;
+            try
+            {
+                answer = OnUi(() => Act(words[0], argument));
+            }
+            catch (Exception e)
+            {
+                return "error: " + e.Message;
+            }
+            Settle();
+            return answer ?? Screen();
+        }
+
+        private string Act(string verb, string argument)
+        {
+            switch (verb)
+            {
+                case "open":
+                    Frame.Navigate(new Uri(argument, UriKind.RelativeOrAbsolute));
+                    return null;
+                case "back":
+                    if (!Frame.PressBackKey())
+                    {
+                        Quit();
+                        return "the app closed";
+                    }
+                    return null;
+                case "tap":
+                    Tap(argument);
+                    return null;
+                case "appbar":
+                    var items = Page.ApplicationBar.Buttons.Cast<ApplicationBarMenuItem>().Concat(Page.ApplicationBar.MenuItems.Cast<ApplicationBarMenuItem>());
+                    items.First(i => string.Equals(i.Text, argument, StringComparison.OrdinalIgnoreCase)).RaiseClick();
+                    return null;
+                case "answer":
+                    var box = PhoneScreen.History.OfType<CustomMessageBox>().Last(b => b.IsOpen);
+                    box.Answer(argument == "left" ? CustomMessageBoxResult.LeftButton : argument == "right" ? CustomMessageBoxResult.RightButton : CustomMessageBoxResult.None);
+                    return null;
+                case "toast":
+                    string[] toast = argument.Split(' ', 2);
+                    HttpNotificationChannel.Find(App.pushNotificationChannel).RaiseShellToast(new System.Collections.Generic.Dictionary<string, string>
+                    {
+                        { "wp:Param", toast[0] }, { "wp:Text2", toast.Length > 1 ? toast[1] : "" }
+                    });
+                    return null;
+                case "agent":
+                    RunAgent();
+                    return Tiles();
+                case "follow":
+                    var browser = Descendants(Page).OfType<Microsoft.Phone.Controls.WebBrowser>().First();
+                    browser.Navigate(new Uri(argument, UriKind.RelativeOrAbsolute));
+                    return null;
+                case "show":
+                    return null;
+                case "tiles":
+                    return Tiles();
+                default:
+                    return Commands;
+            }
+        }
+
+        private void Tap(string argument)
+        {
+            string[] words = argument.Split(' ');
+            var element = (FrameworkElement)Page.FindName(words[0]);
+            if (element == null)
+            {
+                throw new ArgumentException("no element named " + words[0]);
+            }
+            if (words.Length > 1)
+            {
+                TapItem(element, int.Parse(words[1]));
+            }
+            else if (element is ButtonBase)
+            {
+                ((ButtonBase)element).RaiseClick();
+            }
+            else
+            {
+                element.RaiseTap();
+            }
+        }
+
+        /// <summary>A tap on the item at index of a list: its item template is made for that item, as the phone draws it, and tapped.</summary>
+        private static void TapItem(FrameworkElement element, int index)
+        {
+            ItemsControl list = Descendants(element).OfType<ItemsControl>().First(i => i.ItemTemplate != null);
+            object data = element.DataContext;
+            var items = (System.Collections.IEnumerable)list.ItemsSource ?? data?.GetType().GetProperty("Items")?.GetValue(data) as System.Collections.IEnumerable ?? list.Items;
+            var item = (FrameworkElement)list.ItemTemplate.LoadContent();
+            item.DataContext = items.Cast<object>().ElementAt(index);
+            item.RaiseTap();
+        }
+
+        private static System.Collections.Generic.IEnumerable<DependencyObject> Descendants(DependencyObject element)
+        {
+            yield return element;
+            for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(element); i++)
+            {
+                foreach (DependencyObject d in Descendants(System.Windows.Media.VisualTreeHelper.GetChild(element, i)))
+                {
+                    yield return d;
+                }
+            }
+        }
+
+        /// <summary>What the phone's scheduler does when the app's background agent is due.</summary>
+        public void RunAgent()
+        {
+            XElement agent = Manifest.Descendants().First(e => e.Name.LocalName == "BackgroundServiceAgent");
+            Type type = Type.GetType((string)agent.Attribute("Type") + ", " + (string)agent.Attribute("Source"), true);
+            var task = (ScheduledTask)ScheduledActionService.Find((string)agent.Attribute("Name")) ?? new PeriodicTask((string)agent.Attribute("Name"));
+            Task.Run(() => ((ScheduledTaskAgent)Activator.CreateInstance(type)).Invoke(task)).Wait();
+        }
+
+        public void Quit()
+        {
+            PhoneApplicationService.Current.RaiseClosing();
+            App.RaiseExit();
+        }
+
+        /// <summary>The current page, its named elements and what the phone shows over it.</summary>
+        public string Screen()
+        {
+            return OnUi(() =>
+            {
+                var text = new StringBuilder("page " + Frame.CurrentSource + " (" + Page.GetType().Name + ")\n");
+                foreach (var named in Page.NamedElements())
+                {
+                    text.Append("  " + named.Key + ": " + named.Value.GetType().Name + " " + PhoneScreen.Describe(named.Value) + "\n");
+                }
+                if (Page.ApplicationBar != null)
+                {
+                    foreach (ApplicationBarMenuItem item in Page.ApplicationBar.Buttons.Cast<ApplicationBarMenuItem>().Concat(Page.ApplicationBar.MenuItems.Cast<ApplicationBarMenuItem>()))
+                    {
+                        text.Append("  appbar \"" + item.Text + "\" IsEnabled=" + item.IsEnabled + "\n");
+                    }
+                }
+                foreach (var shown in PhoneScreen.History.Where(s => !(s is CustomMessageBox) || ((CustomMessageBox)s).IsOpen))
+                {
+                    text.Append("  shown: " + Shown(shown) + "\n");
+                }
+                PhoneScreen.History.Clear();
+                return text.ToString().TrimEnd();
+            });
+        }
+
+        private static string Shown(object shown)
+        {
+            var box = shown as CustomMessageBox;
+            if (box != null)
+            {
+                return "message \"" + box.Caption + "\" \"" + box.Message + "\" [" + box.LeftButtonContent + "|" + box.RightButtonContent + "]";
+            }
+            var message = shown as ShownMessageBox;
+            return message != null ? "message \"" + message.Caption + "\" \"" + message.Text + "\"" : shown.ToString();
+        }
+
+        public string Tiles()
+        {
+            return string.Join("\n", ShellTile.ActiveTiles.Select(t => "tile " + t.NavigationUri + ": " + (t.Data == null ? "" : t.Data.Title + " | " + t.Data.BackTitle + " | " + t.Data.BackContent)));
+        }
+    }
+}

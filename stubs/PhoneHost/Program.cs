@@ -1,0 +1,16 @@
+// Stand-in for the phone: the host example. It starts the app against the backend stand-in and then takes the
+// commands that Phone.Do lists, one a line, until "quit" or the end of the input.
+using System;
+using PhoneHost;
+
+Phone phone = Phone.Start();
+Console.WriteLine(phone.Do("show"));
+string line;
+while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
+{
+    if (line.Trim().Length > 0)
+    {
+        Console.WriteLine(phone.Do(line.Trim()));
+    }
+}
+phone.Quit();
