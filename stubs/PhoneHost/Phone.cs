@@ -29,6 +29,9 @@ namespace PhoneHost
         public App App { get; private set; }
         public XElement Manifest { get; private set; }
 
+        /// <summary>How much of PhoneScreen.History the last screen has shown.</summary>
+        private int _seen;
+
         public PhoneApplicationFrame Frame
         {
             get { return (PhoneApplicationFrame)App.RootFrame; }
@@ -148,7 +151,8 @@ namespace PhoneHost
                     return Tiles();
                 case "follow":
                     var browser = Descendants(Page).OfType<Microsoft.Phone.Controls.WebBrowser>().First();
-                    browser.Navigate(new Uri(argument, UriKind.RelativeOrAbsolute));
+                    var link = new Uri(argument, UriKind.RelativeOrAbsolute);
+                    browser.Navigate(link.IsAbsoluteUri || browser.Source == null || !browser.Source.IsAbsoluteUri ? link : new Uri(browser.Source, link));
                     return null;
                 case "show":
                     return null;
@@ -236,11 +240,12 @@ namespace PhoneHost
                         text.Append("  appbar \"" + item.Text + "\" IsEnabled=" + item.IsEnabled + "\n");
                     }
                 }
-                foreach (var shown in PhoneScreen.History.Where(s => !(s is CustomMessageBox) || ((CustomMessageBox)s).IsOpen))
+                var history = PhoneScreen.History.ToArray();
+                foreach (var shown in history.Skip(_seen).Concat(history.Take(_seen).OfType<CustomMessageBox>().Where(b => b.IsOpen)))
                 {
                     text.Append("  shown: " + Shown(shown) + "\n");
                 }
-                PhoneScreen.History.Clear();
+                _seen = history.Length;
                 return text.ToString().TrimEnd();
             });
         }
@@ -253,7 +258,11 @@ namespace PhoneHost
                 return "message \"" + box.Caption + "\" \"" + box.Message + "\" [" + box.LeftButtonContent + "|" + box.RightButtonContent + "]";
             }
             var message = shown as ShownMessageBox;
-            return message != null ? "message \"" + message.Caption + "\" \"" + message.Text + "\"" : shown.ToString();
+            if (message != null)
+            {
+                return "message \"" + message.Caption + "\" \"" + message.Text + "\"";
+            }
+            return shown is Uri ? "launch " + shown : shown.GetType().Name + string.Concat(shown.GetType().GetProperties().Select(p => p.GetValue(shown)).Where(v => v != null).Select(v => " " + v));
         }
 
         public string Tiles()

@@ -1,4 +1,5 @@
-using System.IO.IsolatedStorage;
+using System;
+using System.IO;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using Backend;
@@ -22,8 +23,7 @@ namespace Cytedex.Tests
         [ModuleInitializer]
         internal static void NewInstall()
         {
-            IsolatedStorageFile.GetUserStoreForApplication().Remove();
-            IsolatedStorageSettings.Reload();
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("cytedex-tests").FullName);
             new Application();
         }
 

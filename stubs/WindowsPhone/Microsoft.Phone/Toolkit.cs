@@ -1,6 +1,6 @@
 // Stand-in for the Windows Phone Toolkit (Microsoft.Phone.Controls.Toolkit): TransitionFrame and SlideTransition
 // (inert: a transition completes as soon as it begins), GestureService/GestureListener (flicks raised by the host),
-// CustomMessageBox (shown to the host, answered by the host), PerformanceProgressBar and the context menu's MenuItem.
+// CustomMessageBox (shown to the host, answered by the host), PerformanceProgressBar and the context menu (ContextMenuService, ContextMenu, MenuItem).
 using System;
 using System.ComponentModel;
 using System.Windows;
@@ -165,5 +165,25 @@ namespace Microsoft.Phone.Controls
     public class MenuItem : ButtonBase
     {
         public object Header { get; set; }
+    }
+
+    /// <summary>The menu that a long press opens; its items are MenuItems.</summary>
+    public class ContextMenu : ItemsControl
+    {
+    }
+
+    public static class ContextMenuService
+    {
+        public static ContextMenu GetContextMenu(DependencyObject element)
+        {
+            return (ContextMenu)element.GetValue(ContextMenuProperty);
+        }
+
+        public static void SetContextMenu(DependencyObject element, ContextMenu value)
+        {
+            element.SetValue(ContextMenuProperty, value);
+        }
+
+        public static readonly DependencyProperty ContextMenuProperty = DependencyProperty.RegisterAttached("ContextMenu", typeof(ContextMenu), typeof(ContextMenuService), null);
     }
 }
