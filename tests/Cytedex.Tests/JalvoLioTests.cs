@@ -24,13 +24,17 @@ namespace Cytedex.Tests
         public void AStartEventReachesThePixelUrlAndAViewFollowsThroughTheQueue()
         {
             var backend = TestBackend.Server;
+            // Requests that an unset meter (the app's placeholder customer) could not start stay at the queue's head.
+            while (DAx.Queue.Dequeue() != null)
+            {
+            }
             int before = backend.Hits.Count(h => h.Host == "b.metrics.example");
             DAx.Meter.CustomerC2 = "1234567";
 
             DAx.Meter.notify(jalvoLio.Events.Applications.EventType.Start, new Dictionary<string, string>());
             DAx.Meter.notify(jalvoLio.Events.Applications.EventType.View, new Dictionary<string, string> { { "type", "Article" }, { "id", "1001" } });
 
-            var hits = MeterHits(backend, before + 2).Skip(before).ToList();
+            var hits = MeterHits(backend, before + 2).Skip(before).Where(h => h.Query.Contains("&ns_ap_event=Start") || h.Query.Contains("&id=1001")).ToList();
             Assert.Equal(2, hits.Count);
             Assert.Equal("/p2", hits[0].Path);
             Assert.StartsWith("?Application&", hits[0].Query);
