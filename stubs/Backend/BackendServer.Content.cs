@@ -194,6 +194,14 @@ namespace Backend
                 }
                 return StartSession(context, username, "http://app.cytedex.example/");
             });
+            _app.MapGet("/session", (string id, HttpContext context) =>
+            {
+                if (_sessions.ContainsKey(id))
+                {
+                    context.Response.Cookies.Append(SessionCookie, id, new CookieOptions { Path = "/" });
+                }
+                return Results.Redirect("/");
+            });
             _app.MapGet("/", (HttpContext context) => Html(SessionUser(context) == null ? "<p>Et ole kirjautunut.</p>" : "<p>Tervetuloa, " + WebUtility.HtmlEncode(SessionUser(context)) + "!</p>"));
 
             _app.MapPost("/push", async (HttpContext context) =>
@@ -340,7 +348,8 @@ namespace Backend
             string session = Guid.NewGuid().ToString("N");
             _sessions[session] = username;
             context.Response.Cookies.Append(SessionCookie, session, new CookieOptions { Path = "/" });
-            return Results.Redirect(successUrl);
+            // The success address may be on another host: the hop through its /session hands the cookie there too.
+            return Results.Redirect(successUrl + "session?id=" + session);
         }
 
         private string SessionUser(HttpContext context)

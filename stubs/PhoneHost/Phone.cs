@@ -23,7 +23,7 @@ namespace PhoneHost
 {
     public class Phone
     {
-        public const string Commands = "commands: open <uri> | back | tap <name> [<item index>] | appbar <text> | answer <left|right> | toast <param> [<title>] | agent | follow <url> | show | tiles | quit";
+        public const string Commands = "commands: open <uri> | back | tap <name> [<item index>] | appbar <text> | answer <left|right> | toast <param> [<title>] | agent | follow <url> | show [<name>] | tiles | quit";
 
         public BackendServer Backend { get; private set; }
         public App App { get; private set; }
@@ -150,12 +150,12 @@ namespace PhoneHost
                     RunAgent();
                     return Tiles();
                 case "follow":
-                    var browser = Descendants(Page).OfType<Microsoft.Phone.Controls.WebBrowser>().First();
+                    var browser = Descendants(Page).OfType<Microsoft.Phone.Controls.WebBrowser>().Last(); // the page's own, after its analytics control's
                     var link = new Uri(argument, UriKind.RelativeOrAbsolute);
                     browser.Navigate(link.IsAbsoluteUri || browser.Source == null || !browser.Source.IsAbsoluteUri ? link : new Uri(browser.Source, link));
                     return null;
                 case "show":
-                    return null;
+                    return argument.Length == 0 ? null : string.Join("\n", ((FrameworkElement)Named(argument)).NamedElements().Select(n => "  " + n.Key + ": " + n.Value.GetType().Name + " " + PhoneScreen.Describe(n.Value)));
                 case "tiles":
                     return Tiles();
                 default:
@@ -166,12 +166,12 @@ namespace PhoneHost
         private void Tap(string argument)
         {
             string[] words = argument.Split(' ');
-            var element = (FrameworkElement)Page.FindName(words[0]);
-            if (element == null)
+            var element = (FrameworkElement)Named(words[0]);
+            if (words.Length > 1 && element is Panel)
             {
-                throw new ArgumentException("no element named " + words[0]);
+                ((Panel)element).Children[int.Parse(words[1])].RaiseTap();
             }
-            if (words.Length > 1)
+            else if (words.Length > 1)
             {
                 TapItem(element, int.Parse(words[1]));
             }
@@ -183,6 +183,17 @@ namespace PhoneHost
             {
                 element.RaiseTap();
             }
+        }
+
+        /// <summary>The element of that name on the page, or inside one of its controls.</summary>
+        public object Named(string name)
+        {
+            object element = Page.FindName(name) ?? Descendants(Page).OfType<FrameworkElement>().Select(e => e.FindName(name)).FirstOrDefault(e => e != null);
+            if (element == null)
+            {
+                throw new ArgumentException("no element named " + name);
+            }
+            return element;
         }
 
         /// <summary>A tap on the item at index of a list: its item template is made for that item, as the phone draws it, and tapped.</summary>

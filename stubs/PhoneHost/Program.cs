@@ -3,7 +3,8 @@
 using System;
 using PhoneHost;
 
-Phone phone = Phone.Start();
+// MINIMUM_APP_VERSION sets the backend's version gate (job 22: the update required page).
+Phone phone = Phone.Start(new Backend.BackendServer { MinimumAppVersion = Environment.GetEnvironmentVariable("MINIMUM_APP_VERSION") ?? "0" }.Start());
 Console.WriteLine(phone.Do("show"));
 string line;
 while ((line = Console.ReadLine()) != null && line.Trim() != "quit")

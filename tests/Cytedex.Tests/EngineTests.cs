@@ -192,6 +192,7 @@ namespace Cytedex.Tests
             engine.UpdateRequiredEvent += (title, message) => notice.TrySetResult(title + "|" + message);
             Task idle = Idle(engine);
             backend.MinimumAppVersion = "3.0";
+            string version = SessionManager.AppVersion;
             SessionManager.AppVersion = "2.5";
             try
             {
@@ -206,7 +207,7 @@ namespace Cytedex.Tests
             finally
             {
                 backend.MinimumAppVersion = "0";
-                SessionManager.AppVersion = null;
+                SessionManager.AppVersion = version;
             }
         }
 

@@ -11,13 +11,13 @@ namespace Cytedex.Tests
 {
     public class JalvoLioTests
     {
-        private static List<Hit> MeterHits(BackendServer backend, int count)
+        private static List<Hit> MeterHits(BackendServer backend, int count, Func<Hit, bool> filter)
         {
-            for (int i = 0; i < 100 && backend.Hits.Count(h => h.Host == "b.metrics.example") < count; i++)
+            for (int i = 0; i < 100 && backend.Hits.Count(h => h.Host == "b.metrics.example" && filter(h)) < count; i++)
             {
                 Thread.Sleep(50);
             }
-            return backend.Hits.Where(h => h.Host == "b.metrics.example").ToList();
+            return backend.Hits.Where(h => h.Host == "b.metrics.example" && filter(h)).ToList();
         }
 
         [Fact]
@@ -28,13 +28,15 @@ namespace Cytedex.Tests
             while (DAx.Queue.Dequeue() != null)
             {
             }
-            int before = backend.Hits.Count(h => h.Host == "b.metrics.example");
+            // The app's own hits (resent from the queue) may come between, so only this test's (an id no article has) are counted.
+            Func<Hit, bool> mine = h => h.Query.Contains("&ns_ap_event=Start") || h.Query.Contains("&id=9001");
+            int before = MeterHits(backend, 0, mine).Count;
             DAx.Meter.CustomerC2 = "1234567";
 
             DAx.Meter.notify(jalvoLio.Events.Applications.EventType.Start, new Dictionary<string, string>());
-            DAx.Meter.notify(jalvoLio.Events.Applications.EventType.View, new Dictionary<string, string> { { "type", "Article" }, { "id", "1001" } });
+            DAx.Meter.notify(jalvoLio.Events.Applications.EventType.View, new Dictionary<string, string> { { "type", "Article" }, { "id", "9001" } });
 
-            var hits = MeterHits(backend, before + 2).Skip(before).Where(h => h.Query.Contains("&ns_ap_event=Start") || h.Query.Contains("&id=1001")).ToList();
+            var hits = MeterHits(backend, before + 2, mine).Skip(before).ToList();
             Assert.Equal(2, hits.Count);
             Assert.Equal("/p2", hits[0].Path);
             Assert.StartsWith("?Application&", hits[0].Query);
@@ -43,7 +45,7 @@ namespace Cytedex.Tests
                 Assert.Contains("&" + label, hits[0].Query);
             }
             Assert.Contains("&ns_ap_event=View", hits[1].Query);
-            Assert.Contains("&id=1001", hits[1].Query);
+            Assert.Contains("&id=9001", hits[1].Query);
         }
 
         [Fact]

@@ -599,9 +599,13 @@ namespace PressEngine
             }
         }
 
+        /// <summary>
+        /// Always raised later on the UI thread, as after a lookup, so that a navigation the
+        /// caller starts first (the app's launch) comes before the article page.
+        /// </summary>
         private void RaiseArticleFound(PendingNotification pending, string sectionId)
         {
-            EngineHttp.OnUiThread(() =>
+            Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
                 if (pushNotificationArticleFoundEvent != null)
                 {

@@ -6,6 +6,7 @@ using Newtonsoft.Json.Linq;
 using PressEngine;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Navigation;
 
 namespace Cytedex.Utils
@@ -88,22 +89,10 @@ namespace Cytedex.Utils
         {
             if (!vm.HasVideoContent) return;
 
-            if (vm.Media != null)
-            {
-                InjectMedia(vm.Media);
-            }
-            else
-            {
-                // Media is not available yet, so injection waits for the Media property to change.
-                // The handler is never removed, so every later Media change injects again.
-                vm.PropertyChanged += (object s, System.ComponentModel.PropertyChangedEventArgs ev) =>
-                {
-                    if (ev.PropertyName == "Media")
-                    {
-                        InjectMedia(vm.Media);
-                    }
-                };
-            }
+            InjectMedia(vm.Media);
+            // Media fetched later (Arkena) is injected as it is added. The handler is never
+            // removed, so every later addition injects too.
+            vm.Media.CollectionChanged += (s, ev) => InjectMedia(ev.NewItems.Cast<Media>());
         }
 
         void InjectMedia(IEnumerable<Media> media)

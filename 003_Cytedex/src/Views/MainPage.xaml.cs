@@ -40,7 +40,6 @@ namespace Cytedex
             App.PressEngine.LatestSection().Articles.CollectionChanged += NotifyCollectionChangedEventHandler;
 
             categoryList.ItemsSource = App.PressEngine.SectionsForCategoriesPage();
-            financeList.FinanceData = App.PressEngine.FinanceData;
             dailyPaperItem.DailyPaperSelected += dailyPaperItem_DailyPaperSelected;
 
             App.PressEngine.IsLoadingChanged += () => HandleLoadStateChanged();
@@ -51,6 +50,8 @@ namespace Cytedex
             // A tap on the OMXHPI item in the finance list jumps to the stock quotes pivot (index
             // 3) with its first tab.
             financeList.RegisterExternalClickHandler("OMXHPI", HandleFinanceListClick);
+            // Given after the handler, since the grid's tiles take their handlers when it is built.
+            financeList.FinanceData = App.PressEngine.FinanceData;
         }
 
         private void HandleFinanceListClick(string itemId, string stockId)

@@ -38,8 +38,14 @@ namespace Microsoft.Phone.Shell
             Create(navigationUri, initialData);
         }
 
+        /// <summary>As on the phone, what data leaves null keeps the tile's value.</summary>
         public void Update(ShellTileData data)
         {
+            foreach (var property in data.GetType().GetProperties())
+            {
+                if (property.GetValue(data) == null && property.DeclaringType.IsInstanceOfType(Data))
+                    property.SetValue(data, property.GetValue(Data));
+            }
             Data = data;
         }
 
