@@ -49,6 +49,26 @@ namespace Cytedex.Tests
         }
 
         [Fact]
+        public void AFailedSendIsKeptAndSentAgainWithTheNextRehydratedEvent()
+        {
+            var backend = TestBackend.Server;
+            while (DAx.Queue.Dequeue() != null)
+            {
+            }
+            DAx.Meter.PixelURL = "http://app.newsdesk.example/gone?Application";
+
+            DAx.Meter.notify(jalvoLio.Events.Applications.EventType.View, new Dictionary<string, string> { { "id", "9002" } });
+            for (int i = 0; i < 100 && !Storage.get("lastTimeout").ToString().Contains("&id=9002"); i++)
+            {
+                Thread.Sleep(50);
+            }
+            DAx.Meter.CustomerC2 = "1234567";
+            DAx.Meter.notify(jalvoLio.Events.DAx.EventType.View, new Dictionary<string, string> { { "ns_rehydrated", "1" } });
+
+            Assert.Single(MeterHits(backend, 1, h => h.Query.Contains("&id=9002")));
+        }
+
+        [Fact]
         public void PixelUrlQueryPairsBecomeLabelsAndAPageNameReplacesThePage()
         {
             DAx meter = DAx.Meter;
