@@ -20,14 +20,26 @@ namespace Cytedex.Tests
             return backend.Hits.Where(h => h.Host == "b.metrics.example" && filter(h)).ToList();
         }
 
+        /// <summary>
+        /// Empties the meter's queue: requests that an unset meter (the app's placeholder customer) could not start
+        /// stay at its head, and sends still on their way dequeue once more when they complete.
+        /// </summary>
+        private static void ClearQueue()
+        {
+            for (int i = 0; i < 2; i++)
+            {
+                while (DAx.Queue.Dequeue() != null)
+                {
+                }
+                Thread.Sleep(300);
+            }
+        }
+
         [Fact]
         public void AStartEventReachesThePixelUrlAndAViewFollowsThroughTheQueue()
         {
             var backend = TestBackend.Server;
-            // Requests that an unset meter (the app's placeholder customer) could not start stay at the queue's head.
-            while (DAx.Queue.Dequeue() != null)
-            {
-            }
+            ClearQueue();
             // The app's own hits (resent from the queue) may come between, so only this test's (an id no article has) are counted.
             Func<Hit, bool> mine = h => h.Query.Contains("&ns_ap_event=Start") || h.Query.Contains("&id=9001");
             int before = MeterHits(backend, 0, mine).Count;
@@ -52,9 +64,7 @@ namespace Cytedex.Tests
         public void AFailedSendIsKeptAndSentAgainWithTheNextRehydratedEvent()
         {
             var backend = TestBackend.Server;
-            while (DAx.Queue.Dequeue() != null)
-            {
-            }
+            ClearQueue();
             DAx.Meter.PixelURL = "http://app.newsdesk.example/gone?Application";
 
             DAx.Meter.notify(jalvoLio.Events.Applications.EventType.View, new Dictionary<string, string> { { "id", "9002" } });
