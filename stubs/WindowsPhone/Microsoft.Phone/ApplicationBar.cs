@@ -91,16 +91,6 @@ namespace Microsoft.Phone.Shell
         {
             Closing?.Invoke(this, new ClosingEventArgs());
         }
-
-        public void RaiseActivated(bool isApplicationInstancePreserved)
-        {
-            Activated?.Invoke(this, new ActivatedEventArgs(isApplicationInstancePreserved));
-        }
-
-        public void RaiseDeactivated()
-        {
-            Deactivated?.Invoke(this, new DeactivatedEventArgs());
-        }
     }
 
     public class LaunchingEventArgs : EventArgs
@@ -117,11 +107,6 @@ namespace Microsoft.Phone.Shell
 
     public class ActivatedEventArgs : EventArgs
     {
-        public ActivatedEventArgs(bool isApplicationInstancePreserved)
-        {
-            IsApplicationInstancePreserved = isApplicationInstancePreserved;
-        }
-
         public bool IsApplicationInstancePreserved { get; private set; }
     }
 }

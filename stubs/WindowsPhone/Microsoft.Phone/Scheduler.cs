@@ -14,7 +14,6 @@ namespace Microsoft.Phone.Scheduler
 
         public string Name { get; private set; }
         public string Description { get; set; }
-        public DateTime ExpirationTime { get; set; } = DateTime.Now.AddDays(14);
     }
 
     public abstract class ScheduledTask : ScheduledAction

@@ -67,7 +67,6 @@ namespace Microsoft.Phone.Shell
         public string BackTitle { get; set; }
         public string BackContent { get; set; }
         public Uri BackgroundImage { get; set; }
-        public Uri BackBackgroundImage { get; set; }
         public int Count { get; set; }
     }
 
@@ -76,6 +75,5 @@ namespace Microsoft.Phone.Shell
         public string WideBackContent { get; set; }
         public Uri SmallBackgroundImage { get; set; }
         public Uri WideBackgroundImage { get; set; }
-        public Uri WideBackBackgroundImage { get; set; }
     }
 }

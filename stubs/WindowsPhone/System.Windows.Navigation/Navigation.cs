@@ -91,7 +91,6 @@ namespace System.Windows.Navigation
         public Uri Uri { get; private set; }
         public NavigationMode NavigationMode { get; private set; }
         public bool Cancel { get; set; }
-        public bool IsCancelable { get { return true; } }
     }
 
     public class NavigationFailedEventArgs : EventArgs
