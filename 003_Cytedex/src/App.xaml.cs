@@ -315,12 +315,12 @@ namespace Cytedex
             // that long.
             if (uri.Substring(0, pattern.Length).Equals(pattern))
             {
-                (Application.Current as App).pushNotificationReceived(uri, null, true);
                 e.Cancel = true;
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
                         ((Frame)RootFrame).Navigate(new Uri("/Views/MainPage.xaml", UriKind.Relative));
                     });
+                (Application.Current as App).pushNotificationReceived(uri, null, true);
             }
         }
 

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text.Json.Nodes;
@@ -72,27 +73,41 @@ namespace Backend
             });
 
             _app.MapGet("/pressengine/sections", () => Json(new JsonArray(Sections.Select(s => s.AsObject()).Where(s => s["paper"] == null)
-                .Select(s => (JsonNode)new JsonObject { ["id"] = (string)s["id"], ["name"] = (string)s["name"], ["category"] = s["category"] != null }).ToArray())));
+                .Select(s => (JsonNode)new JsonObject
+                {
+                    ["id"] = (string)s["id"], ["name"] = (string)s["name"], ["category"] = s["category"] != null
+                }).ToArray())));
             _app.MapGet("/pressengine/feed", Feed);
-            _app.MapGet("/pressengine/tag", (string slug) =>
+            _app.MapGet("/pressengine/tag", (string slug, HttpContext context) =>
             {
                 var tagged = Articles.Select(a => a.AsObject()).Where(a => Categories(a).Any(c => (string)c["slug"] == slug))
                     .OrderByDescending(a => (DateTime)a["published"]).ToList();
-                string name = tagged.SelectMany(Categories).Where(c => (string)c["slug"] == slug).Select(c => (string)c["name"]).FirstOrDefault() ?? slug;
-                return Json(new JsonObject { ["id"] = slug, ["name"] = name, ["articles"] = ArticleList(tagged) });
+                string name = tagged.SelectMany(Categories).Where(c => (string)c["slug"] == slug).Select(c => (string)c["name"]).FirstOrDefault();
+                return Json(new JsonObject { ["id"] = slug, ["name"] = name ?? slug, ["articles"] = ArticleList(tagged, context) });
             });
             _app.MapGet("/pressengine/article", (string id) =>
             {
                 JsonObject article = Article(id);
-                return article == null ? Text("unknown article " + id, 404) : Json(new JsonObject { ["sectionId"] = (string)article["sections"][0], ["article"] = ArticleOut(article) });
+                if (article == null)
+                {
+                    return Text("unknown article " + id, 404);
+                }
+                return Json(new JsonObject { ["sectionId"] = (string)article["sections"][0] });
             });
             _app.MapGet("/pressengine/paper", Paper);
             _app.MapGet("/pressengine/paper/frontimage", (string id) =>
             {
                 DateTime date = ParseId(id) ?? DateTime.Today;
                 string paperId = date.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
-                return Json(new JsonObject { ["id"] = paperId, ["date"] = date.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture), ["image"] = "http://app.newsdesk.example/images/paper_" + paperId + ".jpg" });
+                return Json(new JsonObject
+                {
+                    ["id"] = paperId,
+                    ["date"] = date.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture),
+                    ["image"] = "http://app.newsdesk.example/images/paper_" + paperId + ".jpg"
+                });
             });
+            // Every chart is the same blank placeholder image.
+            _app.MapGet("/pressengine/finance/chart.png", () => Results.File(Path.Combine(DataDirectory, "chart.png"), "image/png"));
             _app.MapGet("/pressengine/finance/{list}", Finance);
             _app.MapGet("/pressengine/stocks/{list}", (string list, HttpContext context) =>
             {
@@ -109,7 +124,8 @@ namespace Backend
                 return Json(new JsonObject
                 {
                     ["name"] = list == "ownlist" ? "Oma lista" : "OMX Helsinki",
-                    ["items"] = new JsonArray(stocks.OrderBy(s => (string)s["name"]).Select(s => (JsonNode)new JsonObject { ["id"] = (string)s["id"], ["name"] = (string)s["name"] }).ToArray())
+                    ["items"] = new JsonArray(stocks.OrderBy(s => (string)s["name"])
+                        .Select(s => (JsonNode)new JsonObject { ["id"] = (string)s["id"], ["name"] = (string)s["name"] }).ToArray())
                 });
             });
             _app.MapGet("/pressengine/stock", (string id, HttpContext context) =>
@@ -125,19 +141,25 @@ namespace Backend
                     ["name"] = (string)stock["name"],
                     ["changePercentage"] = Change(stock),
                     ["turnoverUnits"] = ((long?)stock["turnoverUnits"] ?? 0).ToString(CultureInfo.InvariantCulture),
-                    ["turnoverMillions"] = ((double?)stock["turnoverMillions"] ?? 0).ToString("0.0", CultureInfo.InvariantCulture),
+                    ["turnoverMillions"] = stock["turnoverMillions"] == null ? "0.0" : Millions(stock),
                     ["graphUrl"] = Base + "finance/chart.png?id=" + id,
                     ["realTimeLevels"] = IsSubscriber(context) ? 5 : 0
                 });
             });
             _app.MapGet("/pressengine/notifications", () => Json(new JsonArray(Entries(_notifications)
                 .Where(n => (DateTime)n["published"] <= DateTime.Now && DateTime.Now < (DateTime)n["until"])
-                .Select(n => (JsonNode)new JsonObject { ["id"] = (string)n["id"], ["uri"] = Base + "notifications/" + (string)n["id"] }).ToArray())));
+                .Select(n => (JsonNode)new JsonObject { ["id"] = (string)n["id"], ["uri"] = Base + "notifications/" + (string)n["id"] })
+                .ToArray())));
             _app.MapGet("/pressengine/notifications/{id}", (string id) =>
             {
                 JsonObject n = Entries(_notifications).FirstOrDefault(x => (string)x["id"] == id);
-                return n == null ? Text("unknown notification " + id, 404) : Html("<h1>" + Enc(n["title"]) + "</h1><p>" + Enc(n["body"]) + "</p>"
-                    + "<p><a href=\"LOGIN\">Kirjaudu</a> <a href=\"http://app.newsdaily.example/registration/mobile?from=" + id + "\">Rekisteröidy</a> <a href=\"CLOSE\">Sulje</a></p>");
+                if (n == null)
+                {
+                    return Text("unknown notification " + id, 404);
+                }
+                return Html("<h1>" + Enc(n["title"]) + "</h1><p>" + Enc(n["body"]) + "</p><p><a href=\"LOGIN\">Kirjaudu</a> "
+                    + "<a href=\"http://app.newsdaily.example/registration/mobile?from=" + id + "\">Rekisteröidy</a> "
+                    + "<a href=\"CLOSE\">Sulje</a></p>");
             });
             _app.MapGet("/pressengine/ads", () =>
             {
@@ -156,11 +178,16 @@ namespace Backend
             _app.MapGet("/pressengine/adpage", (string zone) =>
             {
                 JsonObject ad = Entries(_ads).FirstOrDefault(a => (string)a["zone"] == zone);
-                return ad == null ? Text("unknown zone " + zone, 404) : Html("<a href=\"" + Enc(ad["link"]) + "\">" + Enc(ad["title"]) + "</a><script>window.external.notify('height||"
+                if (ad == null)
+                {
+                    return Text("unknown zone " + zone, 404);
+                }
+                return Html("<a href=\"" + Enc(ad["link"]) + "\">" + Enc(ad["title"]) + "</a><script>window.external.notify('height||"
                     + (int)ad["height"] + "');window.external.notify('URL||" + Enc(ad["link"]) + "');</script>");
             });
             _app.MapGet("/pressengine/newsbox/{id}", (string id) => id != "markets" ? Text("unknown news box " + id, 404)
-                : Html(string.Concat(Entries(_stocks).Where(s => (string)s["kind"] != "stock").Select(s => "<p>" + Enc(s["name"]) + " " + Price(s) + " " + Change(s) + "</p>"))));
+                : Html(string.Concat(Entries(_stocks).Where(s => (string)s["kind"] != "stock")
+                    .Select(s => "<p>" + Enc(s["name"]) + " " + Price(s) + " " + Change(s) + "</p>"))));
             _app.MapGet("/pressengine/v2.0/paywall/checkarticlerights/{id}", (string id, HttpContext context) =>
             {
                 JsonObject article = Article(id);
@@ -168,9 +195,12 @@ namespace Backend
                 {
                     return Text("unknown article " + id, 404);
                 }
-                bool access = article["paid"] == null || !(bool)article["paid"] || IsSubscriber(context);
-                return Results.Content(access ? "<values><access>true</access></values>" : new XElement("values", new XElement("redirectTo", LoginFormUrl)).ToString(),
-                    "text/xml; charset=utf-8", null, access ? 200 : 402);
+                if (MayRead(article, context))
+                {
+                    return Results.Content("<values><access>true</access></values>", "text/xml; charset=utf-8");
+                }
+                string refusal = new XElement("values", new XElement("redirectTo", LoginFormUrl)).ToString();
+                return Results.Content(refusal, "text/xml; charset=utf-8", null, 402);
             });
 
             _app.MapGet("/5/i/mobiili/kl_mobiili/login/form", () => LoginPage(null));
@@ -178,7 +208,8 @@ namespace Backend
             {
                 JsonObject user = Entries(_users).FirstOrDefault(u => (string)u["username"] == username && (string)u["password"] == password);
                 string registered;
-                if (user == null && !(username != null && _registered.TryGetValue(username, out registered) && registered == password))
+                bool known = username != null && _registered.TryGetValue(username, out registered) && registered == password;
+                if (user == null && !known)
                 {
                     return LoginPage("Väärä käyttäjätunnus tai salasana.");
                 }
@@ -187,8 +218,8 @@ namespace Backend
             _app.MapGet("/registration/mobile", () => RegisterPage(null));
             _app.MapGet("/registration/mobile/submit", (string username, string password, HttpContext context) =>
             {
-                if (string.IsNullOrEmpty(username) || string.IsNullOrEmpty(password) || Entries(_users).Any(u => (string)u["username"] == username)
-                    || !_registered.TryAdd(username, password))
+                if (string.IsNullOrEmpty(username) || string.IsNullOrEmpty(password)
+                    || Entries(_users).Any(u => (string)u["username"] == username) || !_registered.TryAdd(username, password))
                 {
                     return RegisterPage("Käyttäjätunnus on varattu tai tiedot puuttuvat.");
                 }
@@ -202,11 +233,17 @@ namespace Backend
                 }
                 return Results.Redirect("/");
             });
-            _app.MapGet("/", (HttpContext context) => Html(SessionUser(context) == null ? "<p>Et ole kirjautunut.</p>" : "<p>Tervetuloa, " + WebUtility.HtmlEncode(SessionUser(context)) + "!</p>"));
+            _app.MapGet("/", (HttpContext context) =>
+            {
+                string user = SessionUser(context);
+                return Html(user == null ? "<p>Et ole kirjautunut.</p>" : "<p>Tervetuloa, " + WebUtility.HtmlEncode(user) + "!</p>");
+            });
 
             _app.MapPost("/push", async (HttpContext context) =>
             {
                 IFormCollection form = await context.Request.ReadFormAsync();
+                QueryString fields = QueryString.Create(form.Select(f => KeyValuePair.Create(f.Key, (string)f.Value)));
+                Hits.Enqueue(new Hit(context.Request.Host.Host, context.Request.Path, fields.Value));
                 string token = form["token"];
                 string clientUuid = string.IsNullOrEmpty(form["clientUuid"]) ? Guid.NewGuid().ToString() : (string)form["clientUuid"];
                 switch ((string)form["action"])
@@ -229,9 +266,14 @@ namespace Backend
             _app.MapGet("/rest/v3/getmedia/{id}", (string id) =>
             {
                 JsonObject video = Entries(_videos).FirstOrDefault(v => (string)v["id"] == id);
-                return video == null ? Text("unknown video " + id, 404) : Results.Content(new XElement("response", new XElement("media", new XAttribute("id", id),
+                if (video == null)
+                {
+                    return Text("unknown video " + id, 404);
+                }
+                var stream = new XElement("stream", new XElement("format", new XElement("substream", (string)video["substream"])));
+                return Results.Content(new XElement("response", new XElement("media", new XAttribute("id", id),
                     new XElement("images", new XElement("image", new XAttribute("type", "prestart"), (string)video["image"])),
-                    new XElement("playlist", new XElement("stream", new XElement("format", new XElement("substream", (string)video["substream"])))))).ToString(), "text/xml");
+                    new XElement("playlist", stream))).ToString(), "text/xml");
             });
             _app.MapPost("/rest/v3/addview/{customer}/{id}", (string id) =>
             {
@@ -245,7 +287,7 @@ namespace Backend
         }
 
         /// <summary>A section's articles, newest first: the first page, or the page after the article "after".</summary>
-        private IResult Feed(string id, string after, int? count)
+        private IResult Feed(string id, string after, int? count, HttpContext context)
         {
             JsonObject section = Section(id);
             if (section == null || section["paper"] != null)
@@ -271,7 +313,13 @@ namespace Backend
                     });
                 }
             }
-            return Json(new JsonObject { ["id"] = id, ["name"] = (string)section["name"], ["articles"] = ArticleList(articles.Take(count ?? PageSize)), ["extras"] = extras });
+            return Json(new JsonObject
+            {
+                ["id"] = id,
+                ["name"] = (string)section["name"],
+                ["articles"] = ArticleList(articles.Take(count ?? PageSize), context),
+                ["extras"] = extras
+            });
         }
 
         /// <summary>The paper of a day: per paper section, its source sections' newest articles from before that day.</summary>
@@ -284,7 +332,8 @@ namespace Backend
             }
             if (!IsSubscriber(context))
             {
-                return Html("<h1>Päivän lehti</h1><p>Päivän lehti on vain tilaajille.</p><p><a href=\"" + LoginFormUrl + "\">Kirjaudu sisään</a></p>", 402);
+                return Html("<h1>Päivän lehti</h1><p>Päivän lehti on vain tilaajille.</p>"
+                    + "<p><a href=\"" + LoginFormUrl + "\">Kirjaudu sisään</a></p>", 402);
             }
             var sections = new JsonArray();
             foreach (JsonObject paperSection in Sections.Select(s => s.AsObject()).Where(s => s["paper"] != null))
@@ -295,10 +344,16 @@ namespace Backend
                     .OrderByDescending(a => (DateTime)a["published"]).Take(5).ToList();
                 if (articles.Count > 0)
                 {
-                    sections.Add(new JsonObject { ["id"] = "paivanlehti_" + (string)paperSection["id"], ["name"] = (string)paperSection["name"], ["articles"] = ArticleList(articles) });
+                    sections.Add(new JsonObject
+                    {
+                        ["id"] = "paivanlehti_" + (string)paperSection["id"],
+                        ["name"] = (string)paperSection["name"],
+                        ["articles"] = ArticleList(articles, context)
+                    });
                 }
             }
-            return Json(new JsonObject { ["id"] = id, ["date"] = date.Value.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture), ["sections"] = sections });
+            string day = date.Value.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture);
+            return Json(new JsonObject { ["id"] = id, ["date"] = day, ["sections"] = sections });
         }
 
         private IResult Finance(string list)
@@ -337,7 +392,7 @@ namespace Backend
                     ["title"] = (string)s["name"],
                     ["mainValue"] = Change(s),
                     ["currentValue"] = Price(s),
-                    ["subtitle"] = s["turnoverMillions"] == null ? Price(s) : "Vaihto " + ((double)s["turnoverMillions"]).ToString("0.0", CultureInfo.InvariantCulture) + " M€",
+                    ["subtitle"] = s["turnoverMillions"] == null ? Price(s) : "Vaihto " + Millions(s),
                     ["time"] = time + (string)s["time"]
                 }).ToArray())
             });
@@ -359,6 +414,11 @@ namespace Backend
             return session != null && _sessions.TryGetValue(session, out user) ? user : null;
         }
 
+        private bool MayRead(JsonObject article, HttpContext context)
+        {
+            return article["paid"] == null || !(bool)article["paid"] || IsSubscriber(context);
+        }
+
         private bool IsSubscriber(HttpContext context)
         {
             string session = context.Request.Cookies[SessionCookie];
@@ -374,16 +434,20 @@ namespace Backend
         private static IResult LoginPage(string error)
         {
             return Html("<h1>Kirjaudu</h1>" + (error == null ? "" : "<p class=\"error\">" + error + "</p>")
-                + "<form action=\"/5/i/mobiili/kl_mobiili/login/submit\" method=\"get\"><input name=\"username\"/><input name=\"password\" type=\"password\"/><input type=\"submit\" value=\"Kirjaudu\"/></form>"
-                + "<p><a id=\"demo\" href=\"/5/i/mobiili/kl_mobiili/login/submit?username=demo&amp;password=demo\">Kirjaudu demotunnuksella</a></p>");
+                + "<form action=\"/5/i/mobiili/kl_mobiili/login/submit\" method=\"get\"><input name=\"username\"/>"
+                + "<input name=\"password\" type=\"password\"/><input type=\"submit\" value=\"Kirjaudu\"/></form>"
+                + "<p><a id=\"demo\" href=\"/5/i/mobiili/kl_mobiili/login/submit?username=demo&amp;password=demo\">"
+                + "Kirjaudu demotunnuksella</a></p>");
         }
 
         private IResult RegisterPage(string error)
         {
             string suggestion = "uusi" + (_registered.Count + 1);
             return Html("<h1>Rekisteröidy</h1>" + (error == null ? "" : "<p class=\"error\">" + error + "</p>")
-                + "<form action=\"/registration/mobile/submit\" method=\"get\"><input name=\"username\"/><input name=\"password\" type=\"password\"/><input type=\"submit\" value=\"Rekisteröidy\"/></form>"
-                + "<p><a id=\"register\" href=\"/registration/mobile/submit?username=" + suggestion + "&amp;password=salasana\">Rekisteröidy tunnuksella " + suggestion + "</a></p>");
+                + "<form action=\"/registration/mobile/submit\" method=\"get\"><input name=\"username\"/>"
+                + "<input name=\"password\" type=\"password\"/><input type=\"submit\" value=\"Rekisteröidy\"/></form>"
+                + "<p><a id=\"register\" href=\"/registration/mobile/submit?username=" + suggestion + "&amp;password=salasana\">"
+                + "Rekisteröidy tunnuksella " + suggestion + "</a></p>");
         }
 
         private JsonObject Article(string id)
@@ -396,16 +460,21 @@ namespace Backend
             return article["categories"] == null ? Enumerable.Empty<JsonObject>() : article["categories"].AsArray().Select(c => c.AsObject());
         }
 
-        /// <summary>Articles as the engine reads them: string ids, the list image as an image object, no section list.</summary>
-        private static JsonArray ArticleList(IEnumerable<JsonObject> articles)
+        /// <summary>Articles as the engine reads them: string ids, the list image as an image object, no section list, and a paid
+        /// article's story only for a subscriber.</summary>
+        private JsonArray ArticleList(IEnumerable<JsonObject> articles, HttpContext context)
         {
-            return new JsonArray(articles.Select(a => (JsonNode)ArticleOut(a)).ToArray());
+            return new JsonArray(articles.Select(a => (JsonNode)ArticleOut(a, context)).ToArray());
         }
 
-        private static JsonObject ArticleOut(JsonObject article)
+        private JsonObject ArticleOut(JsonObject article, HttpContext context)
         {
             JsonObject result = article.DeepClone().AsObject();
             result.Remove("sections");
+            if (!MayRead(article, context))
+            {
+                result.Remove("story");
+            }
             result["id"] = article["id"].ToString();
             result["listImage"] = new JsonObject { ["url"] = (string)article["listImage"] ?? "" };
             return result;
@@ -419,6 +488,11 @@ namespace Backend
         private static string Change(JsonObject entry)
         {
             return ((double)entry["change"]).ToString("+0.00;-0.00;0.00", CultureInfo.InvariantCulture) + "%";
+        }
+
+        private static string Millions(JsonObject entry)
+        {
+            return ((double)entry["turnoverMillions"]).ToString("0.0", CultureInfo.InvariantCulture);
         }
 
         private static string Price(JsonObject entry)
@@ -451,7 +525,8 @@ namespace Backend
 
         private static IResult Html(string body, int status = 200)
         {
-            return Results.Content("<!DOCTYPE html><html><head><meta charset=\"utf-8\"/></head><body>" + body + "</body></html>", "text/html; charset=utf-8", null, status);
+            string page = "<!DOCTYPE html><html><head><meta charset=\"utf-8\"/></head><body>" + body + "</body></html>";
+            return Results.Content(page, "text/html; charset=utf-8", null, status);
         }
 
         private static IResult Text(string text, int status)

@@ -10,6 +10,7 @@ using System.Net;
 using System.Net.Http;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
@@ -56,10 +57,14 @@ namespace Backend
             MapContent();
         }
 
+        private static string DataDirectory
+        {
+            get { return Path.Combine(AppContext.BaseDirectory, "BackendData"); }
+        }
+
         public static JsonArray ReadData(string file)
         {
-            string dir = Path.Combine(AppContext.BaseDirectory, "BackendData");
-            return JsonNode.Parse(File.ReadAllText(Path.Combine(dir, file))).AsArray();
+            return JsonNode.Parse(File.ReadAllText(Path.Combine(DataDirectory, file))).AsArray();
         }
 
         public BackendServer Start()
@@ -67,11 +72,6 @@ namespace Backend
             _app.StartAsync().Wait();
             Url = _app.Urls.First();
             return this;
-        }
-
-        public void Stop()
-        {
-            _app.StopAsync().Wait();
         }
 
         /// <summary>Points every http:// request of this process at this server, and the code's https:// addresses too.</summary>
@@ -96,23 +96,33 @@ namespace Backend
                 .OrderByDescending(a => (DateTime)a["published"]);
         }
 
+        /// <summary>The live tile of a section: its newest article, or an empty text when it has none.</summary>
         private IResult LiveTile(string id)
         {
-            JsonObject article = Section(id) == null ? null : ArticlesOf(id).FirstOrDefault();
-            if (article == null)
+            if (Section(id) == null)
             {
                 return Results.Content("unknown section " + id, "text/plain", null, 404);
             }
-            string xml = new System.Xml.Linq.XElement("tile",
-                new System.Xml.Linq.XElement("visual",
-                    new System.Xml.Linq.XElement("binding",
-                        new System.Xml.Linq.XElement("text", (string)article["title"]),
-                        new System.Xml.Linq.XElement("images",
-                            new System.Xml.Linq.XElement("image", new System.Xml.Linq.XAttribute("type", "small"), new System.Xml.Linq.XAttribute("src", (string)article["listImage"] ?? "")),
-                            new System.Xml.Linq.XElement("image", new System.Xml.Linq.XAttribute("type", "big"), new System.Xml.Linq.XAttribute("src", (string)article["image"]?["url"] ?? "")))))).ToString();
-            return Results.Content(xml, "text/xml");
+            JsonObject article = ArticlesOf(id).FirstOrDefault() ?? new JsonObject();
+            var images = new XElement("images",
+                new XElement("image", new XAttribute("type", "small"), new XAttribute("src", (string)article["listImage"] ?? "")),
+                new XElement("image", new XAttribute("type", "big"), new XAttribute("src", (string)article["image"]?["url"] ?? "")));
+            var binding = new XElement("binding", new XElement("text", (string)article["title"] ?? ""), images);
+            return Results.Content(new XElement("tile", new XElement("visual", binding)).ToString(), "text/xml");
         }
     }
 
-    public record Hit(string Host, string Path, string Query);
+    public class Hit
+    {
+        public Hit(string host, string path, string query)
+        {
+            Host = host;
+            Path = path;
+            Query = query;
+        }
+
+        public string Host { get; private set; }
+        public string Path { get; private set; }
+        public string Query { get; private set; }
+    }
 }

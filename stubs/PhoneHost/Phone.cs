@@ -2,7 +2,10 @@
 // network at it, reads the app's manifest, creates App, raises Launching, opens the start page, and then takes
 // the user's commands (see Do).
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -23,7 +26,9 @@ namespace PhoneHost
 {
     public class Phone
     {
-        public const string Commands = "commands: open <uri> | back | tap <name> [<item index>] | appbar <text> | answer <left|right> | toast <param> [<title>] | agent | follow <url> | show [<name>] | tiles | quit";
+        public const string Commands = "commands: open <uri> | back | tap <name> [<item index>] | slide <name> <value> | appbar <text>"
+            + " | answer <left|right> | toast <param> [<title>] | agent | follow <url> | deactivate | activate [tombstoned] | hits"
+            + " | show [<name>] | tiles | quit";
 
         public BackendServer Backend { get; private set; }
         public App App { get; private set; }
@@ -51,7 +56,8 @@ namespace PhoneHost
             {
                 phone.Manifest = XElement.Load(manifest);
             }
-            string startPage = (string)phone.Manifest.Descendants().First(e => e.Name.LocalName == "DefaultTask").Attribute("NavigationPage");
+            XElement task = phone.Manifest.Descendants().First(e => e.Name.LocalName == "DefaultTask");
+            string startPage = (string)task.Attribute("NavigationPage");
             phone.OnUi(() =>
             {
                 phone.App = new App();
@@ -131,31 +137,59 @@ namespace PhoneHost
                 case "tap":
                     Tap(argument);
                     return null;
+                case "slide":
+                    string[] slide = argument.Split(' ');
+                    ((Slider)Named(slide[0])).Value = double.Parse(slide[1], CultureInfo.InvariantCulture);
+                    return null;
                 case "appbar":
-                    var items = Page.ApplicationBar.Buttons.Cast<ApplicationBarMenuItem>().Concat(Page.ApplicationBar.MenuItems.Cast<ApplicationBarMenuItem>());
-                    items.First(i => string.Equals(i.Text, argument, StringComparison.OrdinalIgnoreCase)).RaiseClick();
+                    AppBarItems().First(i => string.Equals(i.Text, argument, StringComparison.OrdinalIgnoreCase)).RaiseClick();
                     return null;
                 case "answer":
                     var box = PhoneScreen.History.OfType<CustomMessageBox>().Last(b => b.IsOpen);
-                    box.Answer(argument == "left" ? CustomMessageBoxResult.LeftButton : argument == "right" ? CustomMessageBoxResult.RightButton : CustomMessageBoxResult.None);
+                    var result = CustomMessageBoxResult.None;
+                    if (argument == "left" || argument == "right")
+                    {
+                        result = argument == "left" ? CustomMessageBoxResult.LeftButton : CustomMessageBoxResult.RightButton;
+                    }
+                    box.Answer(result);
                     return null;
                 case "toast":
                     string[] toast = argument.Split(' ', 2);
-                    HttpNotificationChannel.Find(App.pushNotificationChannel).RaiseShellToast(new System.Collections.Generic.Dictionary<string, string>
+                    HttpNotificationChannel channel = HttpNotificationChannel.Find(App.pushNotificationChannel);
+                    if (channel == null)
                     {
-                        { "wp:Param", toast[0] }, { "wp:Text2", toast.Length > 1 ? toast[1] : "" }
-                    });
+                        return "no push channel is open: the phone drops the toast";
+                    }
+                    string title = toast.Length > 1 ? toast[1] : "";
+                    channel.RaiseShellToast(new Dictionary<string, string> { { "wp:Param", toast[0] }, { "wp:Text2", title } });
                     return null;
                 case "agent":
                     RunAgent();
                     return Tiles();
                 case "follow":
-                    var browser = Descendants(Page).OfType<Microsoft.Phone.Controls.WebBrowser>().Last(); // the page's own, after its analytics control's
+                    // The page's own browser, after its analytics control's.
+                    var browser = Descendants(Page).OfType<Microsoft.Phone.Controls.WebBrowser>().Last();
                     var link = new Uri(argument, UriKind.RelativeOrAbsolute);
-                    browser.Navigate(link.IsAbsoluteUri || browser.Source == null || !browser.Source.IsAbsoluteUri ? link : new Uri(browser.Source, link));
+                    if (!link.IsAbsoluteUri && browser.Source != null && browser.Source.IsAbsoluteUri)
+                    {
+                        link = new Uri(browser.Source, link);
+                    }
+                    browser.Navigate(link);
                     return null;
+                case "deactivate":
+                    PhoneApplicationService.Current.RaiseDeactivated();
+                    return "the app is in the background";
+                case "activate":
+                    PhoneApplicationService.Current.RaiseActivated(argument != "tombstoned");
+                    return null;
+                case "hits":
+                    return string.Join("\n", Backend.Hits.Select(h => "hit " + h.Host + h.Path + h.Query));
                 case "show":
-                    return argument.Length == 0 ? null : string.Join("\n", ((FrameworkElement)Named(argument)).NamedElements().Select(n => "  " + n.Key + ": " + n.Value.GetType().Name + " " + PhoneScreen.Describe(n.Value)));
+                    if (argument.Length == 0)
+                    {
+                        return null;
+                    }
+                    return string.Join("\n", ((FrameworkElement)Named(argument)).NamedElements().Select(n => "  " + Line(n)));
                 case "tiles":
                     return Tiles();
                 default:
@@ -188,7 +222,11 @@ namespace PhoneHost
         /// <summary>The element of that name on the page, or inside one of its controls.</summary>
         public object Named(string name)
         {
-            object element = Page.FindName(name) ?? Descendants(Page).OfType<FrameworkElement>().Select(e => e.FindName(name)).FirstOrDefault(e => e != null);
+            object element = Page.FindName(name);
+            if (element == null)
+            {
+                element = Descendants(Page).OfType<FrameworkElement>().Select(e => e.FindName(name)).FirstOrDefault(e => e != null);
+            }
             if (element == null)
             {
                 throw new ArgumentException("no element named " + name);
@@ -200,14 +238,24 @@ namespace PhoneHost
         private static void TapItem(FrameworkElement element, int index)
         {
             ItemsControl list = Descendants(element).OfType<ItemsControl>().First(i => i.ItemTemplate != null);
-            object data = element.DataContext;
-            var items = (System.Collections.IEnumerable)list.ItemsSource ?? data?.GetType().GetProperty("Items")?.GetValue(data) as System.Collections.IEnumerable ?? list.Items;
+            IEnumerable items = list.ItemsSource ?? (IEnumerable)Items(element.DataContext) ?? list.Items;
             var item = (FrameworkElement)list.ItemTemplate.LoadContent();
             item.DataContext = items.Cast<object>().ElementAt(index);
             item.RaiseTap();
         }
 
-        private static System.Collections.Generic.IEnumerable<DependencyObject> Descendants(DependencyObject element)
+        /// <summary>The data's items: the data itself when it is a collection, else its Items collection.</summary>
+        private static ICollection Items(object data)
+        {
+            if (data == null)
+            {
+                return null;
+            }
+            var property = data.GetType().GetProperty("Items");
+            return data as ICollection ?? (property == null ? null : property.GetValue(data) as ICollection);
+        }
+
+        private static IEnumerable<DependencyObject> Descendants(DependencyObject element)
         {
             yield return element;
             for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(element); i++)
@@ -224,7 +272,8 @@ namespace PhoneHost
         {
             XElement agent = Manifest.Descendants().First(e => e.Name.LocalName == "BackgroundServiceAgent");
             Type type = Type.GetType((string)agent.Attribute("Type") + ", " + (string)agent.Attribute("Source"), true);
-            var task = (ScheduledTask)ScheduledActionService.Find((string)agent.Attribute("Name")) ?? new PeriodicTask((string)agent.Attribute("Name"));
+            string name = (string)agent.Attribute("Name");
+            var task = (ScheduledTask)ScheduledActionService.Find(name) ?? new PeriodicTask(name);
             Task.Run(() => ((ScheduledTaskAgent)Activator.CreateInstance(type)).Invoke(task)).Wait();
         }
 
@@ -242,14 +291,11 @@ namespace PhoneHost
                 var text = new StringBuilder("page " + Frame.CurrentSource + " (" + Page.GetType().Name + ")\n");
                 foreach (var named in Page.NamedElements())
                 {
-                    text.Append("  " + named.Key + ": " + named.Value.GetType().Name + " " + PhoneScreen.Describe(named.Value) + "\n");
+                    text.Append("  " + Line(named) + "\n");
                 }
-                if (Page.ApplicationBar != null)
+                foreach (ApplicationBarMenuItem item in AppBarItems())
                 {
-                    foreach (ApplicationBarMenuItem item in Page.ApplicationBar.Buttons.Cast<ApplicationBarMenuItem>().Concat(Page.ApplicationBar.MenuItems.Cast<ApplicationBarMenuItem>()))
-                    {
-                        text.Append("  appbar \"" + item.Text + "\" IsEnabled=" + item.IsEnabled + "\n");
-                    }
+                    text.Append("  appbar \"" + item.Text + "\" IsEnabled=" + item.IsEnabled + "\n");
                 }
                 var history = PhoneScreen.History.ToArray();
                 foreach (var shown in history.Skip(_seen).Concat(history.Take(_seen).OfType<CustomMessageBox>().Where(b => b.IsOpen)))
@@ -259,6 +305,60 @@ namespace PhoneHost
                 _seen = history.Length;
                 return text.ToString().TrimEnd();
             });
+        }
+
+        private IEnumerable<ApplicationBarMenuItem> AppBarItems()
+        {
+            if (Page.ApplicationBar == null)
+            {
+                return new ApplicationBarMenuItem[0];
+            }
+            return Page.ApplicationBar.Buttons.Cast<ApplicationBarMenuItem>().Concat(Page.ApplicationBar.MenuItems.Cast<ApplicationBarMenuItem>());
+        }
+
+        /// <summary>A named element for "show": its type, text, check, value, visibility, enabled state and item count, e.g.
+        /// "title: TextBlock Text=\"Uutiset\" Visibility=Visible". The items are an ItemsControl's (its ItemsSource or Items),
+        /// else those of the data set on the element itself: a collection, or its Items collection.</summary>
+        private static string Line(KeyValuePair<string, object> named)
+        {
+            object element = named.Value;
+            var text = new StringBuilder(named.Key + ": " + element.GetType().Name);
+            string content = (element as TextBlock)?.Text ?? (element as ContentControl)?.Content as string;
+            content = content ?? (element as ApplicationBarMenuItem)?.Text;
+            if (content != null)
+            {
+                text.Append(" Text=\"" + content + "\"");
+            }
+            if (element is ToggleButton)
+            {
+                text.Append(" IsChecked=" + ((ToggleButton)element).IsChecked);
+            }
+            if (element is Slider)
+            {
+                text.Append(" Value=" + ((Slider)element).Value.ToString(CultureInfo.InvariantCulture));
+            }
+            var fe = element as FrameworkElement;
+            if (fe != null)
+            {
+                text.Append(" Visibility=" + fe.Visibility);
+            }
+            bool? enabled = (element as Control)?.IsEnabled ?? (element as ApplicationBarMenuItem)?.IsEnabled;
+            if (enabled != null)
+            {
+                text.Append(" IsEnabled=" + enabled);
+            }
+            int? items = (element as ItemsControl)?.Items.Count;
+            var parent = fe == null ? null : fe.Parent as FrameworkElement;
+            object data = fe == null || (parent != null && parent.DataContext == fe.DataContext) ? null : fe.DataContext;
+            if (items == null && Items(data) != null)
+            {
+                items = Items(data).Count;
+            }
+            if (items != null)
+            {
+                text.Append(" Items=" + items);
+            }
+            return text.ToString();
         }
 
         private static string Shown(object shown)
@@ -273,12 +373,18 @@ namespace PhoneHost
             {
                 return "message \"" + message.Caption + "\" \"" + message.Text + "\"";
             }
-            return shown is Uri ? "launch " + shown : shown.GetType().Name + string.Concat(shown.GetType().GetProperties().Select(p => p.GetValue(shown)).Where(v => v != null).Select(v => " " + v));
+            if (shown is Uri)
+            {
+                return "launch " + shown;
+            }
+            var values = shown.GetType().GetProperties().Select(p => p.GetValue(shown)).Where(v => v != null);
+            return shown.GetType().Name + string.Concat(values.Select(v => " " + v));
         }
 
         public string Tiles()
         {
-            return string.Join("\n", ShellTile.ActiveTiles.Select(t => "tile " + t.NavigationUri + ": " + (t.Data == null ? "" : t.Data.Title + " | " + t.Data.BackTitle + " | " + t.Data.BackContent)));
+            return string.Join("\n", ShellTile.ActiveTiles.Select(t => "tile " + t.NavigationUri + ": "
+                + (t.Data == null ? "" : t.Data.Title + " | " + t.Data.BackTitle + " | " + t.Data.BackContent)));
         }
     }
 }

@@ -4,7 +4,8 @@ using System;
 using PhoneHost;
 
 // MINIMUM_APP_VERSION sets the backend's version gate (job 22: the update required page).
-Phone phone = Phone.Start(new Backend.BackendServer { MinimumAppVersion = Environment.GetEnvironmentVariable("MINIMUM_APP_VERSION") ?? "0" }.Start());
+string minimumAppVersion = Environment.GetEnvironmentVariable("MINIMUM_APP_VERSION") ?? "0";
+Phone phone = Phone.Start(new Backend.BackendServer { MinimumAppVersion = minimumAppVersion }.Start());
 Console.WriteLine(phone.Do("show"));
 string line;
 while ((line = Console.ReadLine()) != null && line.Trim() != "quit")

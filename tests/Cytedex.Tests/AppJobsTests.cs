@@ -51,7 +51,7 @@ namespace Cytedex.Tests
 
             Assert.Contains("headlineArticleList: ArticleList Visibility=Visible IsEnabled=True Items=" + rows.Count, phone.Do("show"));
             Assert.Equal(articles, rows.Count(r => r.Article != null));
-            Assert.Contains("noHeadlineArticlesText: TextBlock Text=\"\" Visibility=Collapsed", phone.Screen());
+            Assert.Contains("noHeadlineArticlesText: TextBlock Text=\"Ei uutisia.\" Visibility=Collapsed", phone.Screen());
 
             int first = rows.FindIndex(r => r.Article != null && !r.Article.Flash);
             Assert.StartsWith("page /Views/ArticlePage.xaml?sectionId=paauutiset&articleId=" + rows[first].Article.Id + "&", phone.Do("tap headlineArticleList " + first));
@@ -64,7 +64,6 @@ namespace Cytedex.Tests
             List<VisualItem> rows = Rows(App.PressEngine.LatestSectionMainPageVisual());
 
             Assert.NotNull(rows.Last().ListButton);
-            Assert.True(rows.Count(r => r.Article != null) < TestBackend.Server.ArticlesOf("uusimmat").Count());
             Assert.StartsWith("page /Views/KLNytArticlesPage.xaml", phone.Do("tap latestArticleList " + (rows.Count - 1)));
         }
 

@@ -78,6 +78,17 @@ namespace Cytedex.Tests
             return json;
         }
 
+        /// <summary>A tap on the first article of a section's list, as the phone draws it from the list template; gives its id.</summary>
+        private static string TapFirstArticle(ArticleList list, VisualItemContainer container)
+        {
+            list.DataContext = container;
+            var listBox = (ListBox)((Grid)list.FindName("LayoutRoot")).Children[0];
+            var item = (FrameworkElement)listBox.ItemTemplate.LoadContent();
+            item.DataContext = container.Items.First(i => i.Article != null);
+            item.RaiseTap();
+            return ((VisualItem)item.DataContext).Article.Id;
+        }
+
         [Fact]
         public void FinancePivotShowsTheEngineFinanceDataAndItsTilesOpenStocks()
         {
@@ -141,6 +152,8 @@ namespace Cytedex.Tests
             Until(phone, () => phone.Page is LoginPage);
             Assert.Equal("/Views/LoginPage.xaml?webUrl=" + Uri.EscapeDataString("http://app.newsdaily.example/5/i/mobiili/kl_mobiili/login/form")
                 + "&onSuccessPage=" + Uri.EscapeDataString("/Views/ArticlePage.xaml?sectionId=paauutiset&articleId=1003"), PageUri(phone));
+            string paid = (string)TestBackend.Server.Articles.First(a => (int)a["id"] == 1003)["story"];
+            Assert.DoesNotContain(paid, StoredFile("ArticleContent/Article.html"));
         }
 
         [Fact]
@@ -151,8 +164,7 @@ namespace Cytedex.Tests
             Assert.Contains("\"Type\":\"youtube\",\"MediaId\":\"yt-abc123\"", ClickVideo(phone, browser, "yt-abc123"));
             Assert.Equal("vnd.youtube:yt-abc123", Last<Uri>().ToString());
 
-            // As a daily paper article it skips the rights check, so the paid Arkena article stays shown.
-            phone = Open("/Views/ArticlePage.xaml?sectionId=paauutiset&articleId=1003&isDailyPaper=True");
+            phone = Open("/Views/ArticlePage.xaml?sectionId=paauutiset&articleId=1001");
             Assert.Contains("\"Type\":\"arkena\",\"MediaId\":\"arkena-777\",\"Thumbnail\":\"http://media.example/arkena-777.jpg\"",
                 ClickVideo(phone, Get<WebBrowser>(phone, "ArticleContentBrowser"), "arkena-777"));
             Until(phone, () => Last<MediaPlayerLauncher>() != null);
@@ -173,16 +185,14 @@ namespace Cytedex.Tests
             phone.Do("appbar kiinnitä");
             Assert.DoesNotContain("section=yrittaminen", phone.Do("tiles"));
 
-            string articleId = phone.OnUi(() =>
-            {
-                var list = (ArticleList)pivot.ItemTemplate.LoadContent();
-                var container = (VisualItemContainer)pivot.SelectedItem;
-                var listBox = (ListBox)((Grid)list.FindName("LayoutRoot")).Children[0];
-                var item = (FrameworkElement)listBox.ItemTemplate.LoadContent();
-                item.DataContext = container.Items.First(i => i.Article != null);
-                item.RaiseTap();
-                return ((VisualItem)item.DataContext).Article.Id;
-            });
+            int loads = 0;
+            FeedLoadCompleted counted = r => loads += r.SectionId == "yrittaminen" ? 1 : 0;
+            phone.OnUi(() => App.PressEngine.FeedLoadCompletedEvent += counted);
+            phone.Do("appbar päivitä");
+            phone.OnUi(() => App.PressEngine.FeedLoadCompletedEvent -= counted);
+            Assert.Equal(1, loads);
+
+            string articleId = phone.OnUi(() => TapFirstArticle((ArticleList)pivot.ItemTemplate.LoadContent(), (VisualItemContainer)pivot.SelectedItem));
             Assert.Contains("ArticlePage.xaml?sectionId=yrittaminen&articleId=" + articleId, phone.Do("show"));
             phone.Do("back");
             phone.OnUi(() => { while (phone.Frame.CanGoBack) phone.Frame.RemoveBackEntry(); });
@@ -200,6 +210,10 @@ namespace Cytedex.Tests
             Until(phone, () => all.Items.Count > shown);
             Assert.Equal(TestBackend.Server.ArticlesOf("uusimmat").Select(a => a["id"].ToString()), App.PressEngine.LatestSection().Articles.Select(a => a.Id));
             Assert.NotNull(all.Items.Last().ListButton);
+            // The main page's latest list stays capped.
+            VisualItemContainer main = App.PressEngine.LatestSectionMainPageVisual();
+            Assert.Equal(main.MaxArticleItems, main.Items.Count(i => i.Article != null));
+            Assert.NotNull(main.Items.Last().ListButton);
         }
 
         [Fact]
@@ -247,6 +261,17 @@ namespace Cytedex.Tests
                     listener.RaiseFlick(article, new FlickGestureEventArgs(Orientation.Horizontal, 500));
                     Assert.Equal(pivot.Items.Count - 1, pivot.SelectedIndex);
                 });
+
+                // The first tap after the paper's sections arrived, with the first selected.
+                phone = Open("/Views/DailyPaperPage.xaml?paperId=" + yesterday, true);
+                pivot = Get<Pivot>(phone, "sectionsPivot");
+                Until(phone, () => pivot.Items.Count > 1);
+                string articleId = phone.OnUi(() =>
+                {
+                    var selector = (DailyTemplateSelector)pivot.ItemTemplate.LoadContent();
+                    return TapFirstArticle((ArticleList)selector.ListTemplate.LoadContent(), (VisualItemContainer)pivot.Items[0]);
+                });
+                Assert.Contains("articleId=" + articleId + "&isDailyPaper=True", phone.Do("show"));
             }
             finally
             {
@@ -264,6 +289,7 @@ namespace Cytedex.Tests
             Assert.Contains("icon-market-down", phone.OnUi(() => ((System.Windows.Media.Imaging.BitmapImage)Get<Image>(phone, "arrow").Source).UriSource.ToString()));
             Assert.Same(Application.Current.Resources["financeRedColor"], Get<TextBlock>(phone, "changePercentageValue").Foreground);
             Assert.Equal(AppResources.FinanceOrderBookDelayed.ToUpper(), Get<TextBlock>(phone, "orderBookTitle").Text);
+            Until(phone, () => Get<Image>(phone, "chartImage").Source != null);
 
             phone = Open("/Views/StockPage.xaml?id=NOPE");
             Assert.Equal(Visibility.Visible, Get<TextBlock>(phone, "updateFailedMsg").Visibility);

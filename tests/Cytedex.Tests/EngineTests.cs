@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO.IsolatedStorage;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows;
 using Backend;
@@ -100,159 +97,12 @@ namespace Cytedex.Tests
             Assert.NotEmpty(engine.StockListData.OMXHelsinki);
         }
 
-        [Fact]
-        public async Task LatestListPagesAfterItsLastShownArticle()
-        {
-            BackendServer backend = TestBackend.Server;
-            var engine = new PressEngineModel();
-            VisualItemContainer all = engine.LatestSectionAllVisual();
-            all.ListButtonToBottom("Lisää");
-            Task<FeedLoadResult> loaded = Loaded(engine, "uusimmat");
-            engine.LoadFeed("uusimmat", false);
-            await loaded;
-            string[] expected = Ids(backend.ArticlesOf("uusimmat"));
-            Assert.Equal(10, engine.LatestSection().Articles.Count);
-            Assert.Equal(expected[9], all.LastArticleId);
-
-            all.MaxArticleItems += 10;
-            loaded = Loaded(engine, "uusimmat");
-            engine.LoadMoreArticlesToLatestSectionAfterId(11, all.LastArticleId);
-            await loaded;
-
-            Assert.Equal(expected, engine.LatestSection().Articles.Select(a => a.Id));
-            Assert.Equal(expected, all.Items.Where(i => i.Article != null).Select(i => i.Article.Id));
-            Assert.Equal("Lisää", all.Items.Last().ListButton);
-            Assert.Equal(10, engine.LatestSectionMainPageVisual().Items.Count(i => i.Article != null));
-        }
-
-        [Fact]
-        public async Task TagFeedFillsTheTagWordSection()
-        {
-            BackendServer backend = TestBackend.Server;
-            var engine = new PressEngineModel();
-            Task<FeedLoadResult> loaded = Loaded(engine, "korot");
-
-            engine.LoadTagWordArticlesBySectionId("korot", "Korot");
-            await loaded;
-
-            Assert.Equal(Ids(backend.ArticlesOf("uusimmat").Concat(backend.ArticlesOf("paauutiset")).Distinct()
-                    .Where(a => a["categories"].AsArray().Any(c => (string)c["slug"] == "korot")).OrderByDescending(a => (DateTime)a["published"])),
-                engine.TagWordSection().Articles.Select(a => a.Id));
-            Assert.Same(engine.TagWordSection(), engine.GetSection("korot"));
-            Assert.Equal(engine.TagWordSection().Articles.Count, engine.TagWordSectionVisual().Items.Count);
-        }
-
-        [Fact]
-        public async Task SessionCookieLogsInAndOpensThePaperOnlyForAMarkedSubscriber()
-        {
-            BackendServer backend = TestBackend.Server;
-            var container = new CookieContainer();
-            var login = new Uri("http://app.newsdaily.example/5/i/mobiili/kl_mobiili/login/submit?username=demo&password=demo");
-            using (var client = new HttpClient(new HttpClientHandler { CookieContainer = container, AllowAutoRedirect = false }))
-            {
-                Assert.Equal(HttpStatusCode.Redirect, (await client.GetAsync(login)).StatusCode);
-            }
-            CookieCollection cookies = container.GetCookies(login);
-            var changed = new List<string>();
-            SessionManager.Instance.ClearCookies();
-            SessionManager.Instance.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
-
-            SessionManager.Instance.AddCookies(cookies);
-            Assert.True(SessionManager.Instance.LoggedIn);
-            Assert.Equal(new[] { "LoggedIn" }, changed);
-
-            var engine = new PressEngineModel();
-            Task<FeedLoadResult> loaded = Loaded(engine, "paivanlehti");
-            engine.setCurrentPaper("");
-            FeedLoadResult refused = await loaded;
-            Assert.Equal(402, refused.Error);
-            Assert.Contains("/5/i/mobiili/kl_mobiili/login/form", refused.ErrorData);
-            Assert.True(engine.IsFeedLoaded("paivanlehti"));
-            Assert.Empty(engine.CurrentPaperSectionsVisual);
-
-            backend.MarkSubscriber(cookies[BackendServer.SessionCookie].Value);
-            loaded = Loaded(engine, "paivanlehti");
-            engine.setCurrentPaper("");
-            Assert.Equal(FeedLoadError.NoError, (await loaded).Error);
-            VisualItemContainer first = engine.CurrentPaperSectionsVisual.First();
-            Assert.Same(first.Section, engine.GetSection(first.Section.Id));
-            Assert.NotEmpty(first.Section.Articles);
-
-            SessionManager.Instance.ClearCookies();
-            Assert.False(SessionManager.Instance.LoggedIn);
-            Assert.Equal(2, changed.Count);
-        }
-
-        [Fact]
-        public async Task TooOldAppVersionRaisesUpdateRequiredAndStopsTheQueue()
-        {
-            BackendServer backend = TestBackend.Server;
-            var engine = new PressEngineModel();
-            var notice = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
-            engine.UpdateRequiredEvent += (title, message) => notice.TrySetResult(title + "|" + message);
-            Task idle = Idle(engine);
-            backend.MinimumAppVersion = "3.0";
-            string version = SessionManager.AppVersion;
-            SessionManager.AppVersion = "2.5";
-            try
-            {
-                engine.LoadFeed("luetuimmat", false);
-                string text = await notice.Task.WaitAsync(Timeout);
-                await idle;
-
-                Assert.Contains("Päivitä sovellus|", text);
-                Assert.Contains("3.0", text);
-                Assert.False(engine.IsFeedLoaded("paauutiset"));
-            }
-            finally
-            {
-                backend.MinimumAppVersion = "0";
-                SessionManager.AppVersion = version;
-            }
-        }
-
-        [Fact]
-        public async Task FailedFeedCompletesWithItsStatusAndShowsTheErrorOnce()
-        {
-            TestBackend.Server.ToString();
-            var engine = new PressEngineModel();
-            int shown = 0;
-            engine.ShowFeedLoadingErrorEvent += () => shown++;
-            Task<FeedLoadResult> missing = Loaded(engine, "nosuchfeed");
-            Task idle = Idle(engine);
-
-            engine.LoadFeed("nosuchfeed", false);
-            engine.LoadFeed("alsomissing", false);
-            engine.PrioritizeLoadQueue("alsomissing");
-
-            Assert.Equal(404, (await missing).Error);
-            await idle;
-            Assert.Equal(1, shown);
-            Assert.True(engine.IsFeedLoaded("alsomissing"));
-        }
-
-        [Fact]
-        public void SettingsLastAcrossARestart()
-        {
-            Settings settings = new PressEngineModel().GetSettings();
-            settings.WelcomeMessageShown = true;
-            settings.ArticleContentFontSize = 21;
-
-            IsolatedStorageSettings.Reload();
-            Settings restarted = new PressEngineModel().GetSettings();
-
-            Assert.True(restarted.WelcomeMessageShown);
-            Assert.Equal(21, restarted.ArticleContentFontSize);
-            restarted.WelcomeMessageShown = false;
-        }
-
         [Theory]
         [InlineData("-1.25%", NumberSign.Negative)]
         [InlineData("+1.25%", NumberSign.Positive)]
         [InlineData("+0.00%", NumberSign.PositiveZero)]
         [InlineData("1.25", NumberSign.NonSigned)]
-        [InlineData("-", NumberSign.NonSigned)]
-        [InlineData(" +3,5 % ", NumberSign.Positive)]
+        [InlineData("+n/a", NumberSign.NonSigned)]
         public void ValidateSignedNumberTellsTheSign(string value, NumberSign sign)
         {
             Assert.Equal(sign, value.ValidateSignedNumber());

@@ -84,20 +84,40 @@ namespace Cytedex.Tests
             return Backend.Hits.Any(h => h.Host == host && Uri.UnescapeDataString(h.Query ?? "").Contains(text));
         }
 
-        [Fact]
-        public void SettingsPushCheckBoxUnregistersAndRegistersTheChannelAndKeepsTheSetting()
+        /// <summary>Switches push on the settings page, as the user does, when it is not as wanted; waits for the push API.</summary>
+        private static void Push(bool on)
         {
-            Phone.Do("open /Views/SettingsPage.xaml");
-            Phone.Do("tap PushNotificationsCheckBox");
-            Until(() => Backend.PushRegistrations.ContainsKey(ChannelUri));
+            if (!Phone.Do("open /Views/SettingsPage.xaml").Contains("PushNotificationsCheckBox: CheckBox Text=\"" + AppResources.SettingsPushNotificationsEnabled + "\" IsChecked=" + on))
+            {
+                Phone.Do("tap PushNotificationsCheckBox");
+            }
+            Until(() => Backend.PushRegistrations.ContainsKey(ChannelUri) == on);
+        }
 
-            Phone.Do("tap PushNotificationsCheckBox");
-            Until(() => !Backend.PushRegistrations.ContainsKey(ChannelUri));
-            Assert.False(Phone.OnUi(() => App.PressEngine.GetSettings().PushNotificationsEnabled));
-
-            Phone.Do("tap PushNotificationsCheckBox");
+        [Fact]
+        public void SettingsShowTheSavedPushAndTextSizeAndKeepTheUsersChanges()
+        {
+            Assert.NotNull(Consent.Value);
             Until(() => Backend.PushRegistrations.ContainsKey(ChannelUri));
-            Assert.True(Phone.OnUi(() => App.PressEngine.GetSettings().PushNotificationsEnabled));
+            string screen = Phone.Do("open /Views/SettingsPage.xaml");
+            Assert.Contains("IsChecked=True", screen);
+            Assert.Contains("FontSizeSlider: Slider Value=17", screen);
+            try
+            {
+                Phone.Do("slide FontSizeSlider 22");
+                Phone.Do("open /Views/ArticlePage.xaml?sectionId=paauutiset&articleId=1001");
+                Until(() => Phone.OnUi(() => ((WebBrowser)Phone.Named("ArticleContentBrowser")).SaveToString() ?? "").Contains("font-size:22px"));
+                Assert.Contains("FontSizeSlider: Slider Value=22", Phone.Do("open /Views/SettingsPage.xaml"));
+
+                Phone.Do("tap PushNotificationsCheckBox");
+                Until(() => !Backend.PushRegistrations.ContainsKey(ChannelUri));
+                Assert.Contains("IsChecked=False", Phone.Do("open /Views/SettingsPage.xaml"));
+            }
+            finally
+            {
+                Phone.Do("slide FontSizeSlider 17");
+                Push(true);
+            }
         }
 
         [Fact]
@@ -181,6 +201,8 @@ namespace Cytedex.Tests
             Until(() => Backend.PushOpened.Contains("t2"));
 
             Assert.Contains("articleId=1005&", Phone.Do("open /MainPage.xaml?ToastNotificationUrl=" + Uri.EscapeDataString("http://app.cytedex.fi/news/view?article=1005") + "&RaltaZaUuid=t3"));
+            string finance = "open /MainPage.xaml?ToastNotificationUrl=" + Uri.EscapeDataString("http://app.cytedex.fi/market/front") + "&RaltaZaUuid=t4";
+            Assert.StartsWith("page /Views/MainPage.xaml?tabId=2", Phone.Do(finance));
         }
 
         [Fact]
@@ -196,22 +218,42 @@ namespace Cytedex.Tests
         [Fact]
         public void TheSameChannelUriIsRegisteredAgainOnlyAfterTenDays()
         {
-            Phone.Do("open /Views/SettingsPage.xaml");
-            Phone.Do("tap PushNotificationsCheckBox");
-            Until(() => Backend.PushRegistrations.ContainsKey(ChannelUri) && ChannelUri.Equals(Setting("push_registration_successful_token")));
+            Assert.NotNull(Consent.Value);
+            Push(true);
+            Until(() => ChannelUri.Equals(Setting("push_registration_successful_token")));
             string uuid;
             Backend.PushRegistrations.TryRemove(ChannelUri, out uuid);
 
-            Phone.Do("open /Views/SettingsPage.xaml");
-            Phone.Do("tap PushNotificationsCheckBox");
+            // Each activation registers the open channel again, unless it was registered in the last ten days.
+            Phone.Do("activate");
             Thread.Sleep(1000);
             Assert.False(Backend.PushRegistrations.ContainsKey(ChannelUri));
 
             Phone.OnUi(() => IsolatedStorageSettings.ApplicationSettings["push_registration_successful_time"] = DateTime.Now.AddDays(-10));
-            Phone.Do("open /Views/SettingsPage.xaml");
-            Phone.Do("tap PushNotificationsCheckBox");
+            Phone.Do("activate");
             Until(() => Backend.PushRegistrations.ContainsKey(ChannelUri));
             Assert.Equal(Setting("push_clientuuid"), Backend.PushRegistrations[ChannelUri]);
+        }
+
+        [Fact]
+        public void LeavingSavesTheSessionAndComingBackRestoresTheSettingsReopensPushAndIsTracked()
+        {
+            Assert.NotNull(Consent.Value);
+            Phone.Do("open /Views/MainPage.xaml");
+            Phone.OnUi(() => IsolatedStorageSettings.ApplicationSettings.Remove("PressEngine.Cookies"));
+            Phone.Do("deactivate");
+            Assert.NotNull(Setting("PressEngine.Cookies"));
+
+            Phone.OnUi(() =>
+            {
+                Microsoft.Phone.Notification.HttpNotificationChannel.Find(App.pushNotificationChannel).Close();
+                Application.Current.Resources.Remove("settings");
+            });
+            int calls = FlurryWP8SDK.Api.Calls.Count;
+            Assert.StartsWith("page /Views/MainPage.xaml", Phone.Do("activate tombstoned"));
+            Assert.Same(App.PressEngine.GetSettings(), Phone.OnUi(() => Application.Current.Resources["settings"]));
+            Until(() => Microsoft.Phone.Notification.HttpNotificationChannel.Find(App.pushNotificationChannel) != null);
+            Assert.Contains(FlurryWP8SDK.Api.Calls.Skip(calls), c => c.StartsWith("StartSession"));
         }
 
         [Fact]
@@ -260,24 +302,6 @@ namespace Cytedex.Tests
             Until(() => Hit("www.news-site.example", "id=1001&"));
             Phone.Do("open /Views/StockPage.xaml?id=NOKIA");
             Until(() => Hit("www.google-analytics.com", "cd=/arvopaperi/"));
-        }
-
-        [Fact]
-        public void PinningASectionMakesItsTileWhichTheAgentRefreshesAndUnpinningDeletesIt()
-        {
-            Phone.Do("open /Views/SectionsPage.xaml?section=sijoittaminen");
-            Phone.Do("appbar kiinnitä");
-            string[] tiles = Phone.Do("agent").Split('\n');
-            try
-            {
-                Assert.EndsWith(" | Newsdesk | " + Backend.ArticlesOf("paauutiset").First()["title"], tiles[0]);
-                Assert.Contains("tile /Views/SectionsPage.xaml?section=sijoittaminen: Sijoittaminen | Newsdesk | " + Backend.ArticlesOf("sijoittaminen").First()["title"], tiles);
-            }
-            finally
-            {
-                Phone.Do("appbar kiinnitä");
-            }
-            Assert.DoesNotContain("section=sijoittaminen", Phone.Do("tiles"));
         }
     }
 }

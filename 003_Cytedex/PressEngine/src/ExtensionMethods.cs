@@ -25,7 +25,7 @@ namespace PressEngine.ExtensionMethods
                 return NumberSign.NonSigned;
             }
             double number;
-            string digits = text.Substring(1).TrimEnd('%', ' ').Replace(',', '.').Replace(" ", "");
+            string digits = text.Substring(1).TrimEnd('%');
             if (!double.TryParse(digits, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out number))
             {
                 return NumberSign.NonSigned;

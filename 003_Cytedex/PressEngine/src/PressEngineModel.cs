@@ -93,8 +93,8 @@ namespace PressEngine
         #region Loading
 
         /// <summary>
-        /// Queues the feed ("finance" and "stocklist" stand for all their feeds) unless it is
-        /// loaded or waiting already; force loads it again.
+        /// Queues the feed ("finance" and "stocklist" stand for all their feeds), a loaded one
+        /// too; one that is waiting or loading already is queued again only when forced.
         /// </summary>
         public void LoadFeed(string id, bool force)
         {
@@ -205,14 +205,11 @@ namespace PressEngine
         private void Enqueue(string id, bool force)
         {
             bool queued = _queue.Any(f => f.Id == id);
-            if (!force && (queued || (_current != null && _current.Id == id) || _loaded.Contains(id)))
+            if (!force && (queued || (_current != null && _current.Id == id)))
             {
                 return;
             }
-            if (force)
-            {
-                _loaded.Remove(id);
-            }
+            _loaded.Remove(id);
             if (!queued)
             {
                 _queue.Add(CreateFeed(id));

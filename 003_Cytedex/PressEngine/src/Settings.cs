@@ -10,6 +10,8 @@ namespace PressEngine
     public class Settings : INotifyPropertyChanged
     {
         private const string KeyPrefix = "PressEngine.Settings.";
+        /// <summary>The key (and bool value) that RaltaZa.PushClient keeps the user's push permission in.</summary>
+        private const string PushPermissionKey = "push_permission";
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -52,7 +54,7 @@ namespace PressEngine
         private static T Get<T>(string name, T defaultValue)
         {
             object value;
-            if (IsolatedStorageSettings.ApplicationSettings.TryGetValue(KeyPrefix + name, out value) && value is T)
+            if (IsolatedStorageSettings.ApplicationSettings.TryGetValue(Key(name), out value) && value is T)
             {
                 return (T)value;
             }
@@ -62,12 +64,18 @@ namespace PressEngine
         private void Set(string name, object value)
         {
             IsolatedStorageSettings settings = IsolatedStorageSettings.ApplicationSettings;
-            settings[KeyPrefix + name] = value;
+            settings[Key(name)] = value;
             settings.Save();
             if (PropertyChanged != null)
             {
                 PropertyChanged(this, new PropertyChangedEventArgs(name));
             }
+        }
+
+        /// <summary>The application settings key of a setting.</summary>
+        private static string Key(string name)
+        {
+            return name == "PushNotificationsEnabled" ? PushPermissionKey : KeyPrefix + name;
         }
     }
 }

@@ -54,11 +54,6 @@ namespace Microsoft.Phone.Tasks
     public enum MediaPlaybackControls
     {
         None = 0,
-        Pause = 1,
-        Stop = 2,
-        Rewind = 4,
-        FastForward = 8,
-        Skip = 16,
         All = 31
     }
 

@@ -53,11 +53,6 @@ namespace Microsoft.Phone.Shell
         {
             element.SetValue(IsVisibleProperty, isVisible);
         }
-
-        public static bool GetIsVisible(DependencyObject element)
-        {
-            return (bool)element.GetValue(IsVisibleProperty);
-        }
     }
 
     public enum IdleDetectionMode
@@ -91,6 +86,18 @@ namespace Microsoft.Phone.Shell
         {
             Closing?.Invoke(this, new ClosingEventArgs());
         }
+
+        /// <summary>For the host: the user leaves the app for Start.</summary>
+        public void RaiseDeactivated()
+        {
+            Deactivated?.Invoke(this, new DeactivatedEventArgs());
+        }
+
+        /// <summary>For the host: the user comes back; preserved is false when the app was tombstoned.</summary>
+        public void RaiseActivated(bool preserved)
+        {
+            Activated?.Invoke(this, new ActivatedEventArgs { IsApplicationInstancePreserved = preserved });
+        }
     }
 
     public class LaunchingEventArgs : EventArgs
@@ -107,6 +114,6 @@ namespace Microsoft.Phone.Shell
 
     public class ActivatedEventArgs : EventArgs
     {
-        public bool IsApplicationInstancePreserved { get; private set; }
+        public bool IsApplicationInstancePreserved { get; internal set; }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the Windows Phone 8 SDK: Microsoft.Phone.Controls frame, page and pivot. The frame's navigation is
 // System.Windows.Controls.Frame's; the back key comes from the host (Frame.PressBackKey).
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -25,16 +26,25 @@ namespace Microsoft.Phone.Controls
         }
     }
 
-    /// <summary>Selects its first item when it is loaded, raising SelectionChanged, as the phone's pivot does.</summary>
+    /// <summary>Selects its first item when it is loaded, or once items arrive after that, raising SelectionChanged, as the
+    /// phone's pivot does.</summary>
     public class Pivot : Selector
     {
         public Pivot()
         {
-            Loaded += (s, e) =>
-            {
-                if (SelectedIndex < 0 && Items.Count > 0)
-                    SelectedIndex = 0;
-            };
+            Loaded += (s, e) => SelectFirst();
+        }
+
+        protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
+        {
+            if (IsLoaded)
+                SelectFirst();
+        }
+
+        private void SelectFirst()
+        {
+            if (SelectedIndex < 0 && Items.Count > 0)
+                SelectedIndex = 0;
         }
     }
 

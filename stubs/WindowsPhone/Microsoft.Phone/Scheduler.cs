@@ -39,7 +39,7 @@ namespace Microsoft.Phone.Scheduler
             lock (_actions)
             {
                 if (_actions.ContainsKey(action.Name))
-                    throw new InvalidOperationException("BNS Error: The action already exists.");
+                    throw new InvalidOperationException("An action named " + action.Name + " is scheduled already.");
                 _actions.Add(action.Name, action);
             }
         }
@@ -58,15 +58,7 @@ namespace Microsoft.Phone.Scheduler
             lock (_actions)
             {
                 if (!_actions.Remove(name))
-                    throw new InvalidOperationException("BNS Error: The action does not exist.");
-            }
-        }
-
-        public static void Replace(ScheduledAction action)
-        {
-            lock (_actions)
-            {
-                _actions[action.Name] = action;
+                    throw new InvalidOperationException("No action named " + name + " is scheduled.");
             }
         }
     }

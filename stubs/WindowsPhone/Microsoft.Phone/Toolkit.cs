@@ -42,10 +42,6 @@ namespace Microsoft.Phone.Controls
 
     public enum SlideTransitionMode
     {
-        SlideUpFadeIn,
-        SlideUpFadeOut,
-        SlideDownFadeIn,
-        SlideDownFadeOut,
         SlideLeftFadeIn,
         SlideLeftFadeOut,
         SlideRightFadeIn,

@@ -23,15 +23,6 @@ namespace System.IO.IsolatedStorage
             }
         }
 
-        /// <summary>Forgets the settings read so far, so that the next use reads the file again, as a new run of the app does.</summary>
-        public static void Reload()
-        {
-            lock (FileName)
-            {
-                _applicationSettings = null;
-            }
-        }
-
         public bool Contains(string key)
         {
             return ContainsKey(key);

@@ -1,8 +1,10 @@
 // Stand-in for the Windows Phone 8 SDK: System.Windows.Controls items and buttons (ItemsControl, Selector, ListBox,
-// ScrollViewer, ButtonBase, Button, CheckBox). Item templates are inert: no containers are generated, the items are
-// the data. Clicks are raised by the host (RaiseClick).
+// ScrollViewer, ButtonBase, Button, CheckBox, Slider). Item templates are inert: no containers are generated, the
+// items are the data. Clicks are raised by the host (RaiseClick); a click's IsChecked and a new slider Value go back
+// through a two-way binding.
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
@@ -12,6 +14,8 @@ namespace System.Windows.Controls
     [ContentProperty("Items")]
     public class ItemsControl : Control
     {
+        private IEnumerable _itemsSource;
+
         public ItemsControl()
         {
             Items = new ItemCollection(this);
@@ -20,7 +24,32 @@ namespace System.Windows.Controls
         /// <summary>The items added here, or those of ItemsSource once it is set.</summary>
         public ItemCollection Items { get; private set; }
         public DataTemplate ItemTemplate { get; set; }
-        public IEnumerable ItemsSource { get; set; }
+
+        /// <summary>Its changes, and those of an observable collection set here, reach OnItemsChanged.</summary>
+        public IEnumerable ItemsSource
+        {
+            get { return _itemsSource; }
+            set
+            {
+                var old = _itemsSource as INotifyCollectionChanged;
+                if (old != null)
+                    old.CollectionChanged -= ItemsSourceChanged;
+                _itemsSource = value;
+                var observable = value as INotifyCollectionChanged;
+                if (observable != null)
+                    observable.CollectionChanged += ItemsSourceChanged;
+                OnItemsChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            }
+        }
+
+        private void ItemsSourceChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            OnItemsChanged(e);
+        }
+
+        protected virtual void OnItemsChanged(NotifyCollectionChangedEventArgs e)
+        {
+        }
 
         protected virtual void PrepareContainerForItemOverride(DependencyObject element, object item)
         {
@@ -87,6 +116,24 @@ namespace System.Windows.Controls
     {
     }
 
+    public class Slider : Control
+    {
+        private double _value;
+
+        public double Minimum { get; set; }
+        public double Maximum { get; set; } = 10;
+
+        public double Value
+        {
+            get { return _value; }
+            set
+            {
+                _value = value;
+                UpdateSource("Value", value);
+            }
+        }
+    }
+
     public class SelectionChangedEventArgs : RoutedEventArgs
     {
         public SelectionChangedEventArgs(IList removedItems, IList addedItems)
@@ -149,7 +196,10 @@ namespace System.Windows.Controls.Primitives
         public override void RaiseClick()
         {
             if (IsEnabled)
+            {
                 IsChecked = IsChecked != true;
+                UpdateSource("IsChecked", IsChecked);
+            }
             base.RaiseClick();
         }
     }

@@ -1,5 +1,7 @@
 // Stand-in for the Windows Phone 8 SDK: System.Windows.Controls base controls (Control, ContentControl,
-// UserControl, Panel and its kinds, Border, TextBlock, Image). Properties are plain values; nothing is drawn.
+// UserControl, Panel and its kinds, Border, TextBlock, Image). Properties are plain values; nothing is drawn. A
+// ContentControl creates its ContentTemplate's content for a Content that is not an element, with that Content as its
+// DataContext, as the phone's content presenter does.
 using System.Collections.ObjectModel;
 using System.Windows.Markup;
 using System.Windows.Media;
@@ -30,8 +32,20 @@ namespace System.Windows.Controls
     public class ContentControl : Control
     {
         private object _content;
+        private DataTemplate _contentTemplate;
+        private FrameworkElement _presented;
 
-        public DataTemplate ContentTemplate { get; set; }
+        public DataTemplate ContentTemplate
+        {
+            get { return _contentTemplate; }
+            set
+            {
+                _contentTemplate = value;
+                Adopt(this, _presented, false);
+                _presented = null;
+                Present();
+            }
+        }
 
         public object Content
         {
@@ -43,6 +57,26 @@ namespace System.Windows.Controls
                 _content = value;
                 Adopt(this, value, true);
                 OnContentChanged(old, value);
+                Present();
+            }
+        }
+
+        internal override object ChildDataContext
+        {
+            get { return _presented != null ? _content : DataContext; }
+        }
+
+        /// <summary>Creates the template's content once; a new Content reaches it as its DataContext.</summary>
+        private void Present()
+        {
+            if (_presented != null)
+            {
+                _presented.UpdateBindings();
+            }
+            else if (_contentTemplate != null && _content != null && !(_content is UIElement))
+            {
+                _presented = (FrameworkElement)_contentTemplate.LoadContent();
+                Adopt(this, _presented, true);
             }
         }
 

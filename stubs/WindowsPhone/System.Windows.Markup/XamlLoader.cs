@@ -1,13 +1,17 @@
 // Stand-in for the Windows Phone 8 SDK's XAML reader behind Application.LoadComponent: creates the elements by
 // reflection, sets plain attribute values, wires event attributes to the root's methods, registers x:Name names in the
-// root's name scope, and fills content, children, items and property elements. Markup extensions ("{...}") are
-// skipped; templates, styles and storyboards are kept but their content is never created. A property or value that
-// the stand-in does not have is left out (nothing is drawn); an unknown element type, event or handler is an error.
+// root's name scope, and fills content, children, items and property elements. A plain "{Binding}" (a path, Path=,
+// Mode=, Source={StaticResource key} of the application's resources) on an element's property is bound; other markup
+// extensions are skipped. Templates, styles and storyboards are kept and their content is created only by
+// DataTemplate.LoadContent. A property or value that the stand-in does not have is left out (nothing is drawn); an
+// unknown element type, event or handler is an error.
 using System.Collections;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Xml.Linq;
@@ -27,6 +31,8 @@ namespace System.Windows.Markup
         private const string Presentation = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
         private static readonly string[] DefaultNamespaces = { "System.Windows", "System.Windows.Controls", "System.Windows.Controls.Primitives", "System.Windows.Media", "System.Windows.Media.Animation", "System.Windows.Media.Imaging", "System.Windows.Shapes" };
         private static readonly string[] Inert = { "DataTemplate", "ControlTemplate", "ItemsPanelTemplate", "Style", "Storyboard" };
+        private static readonly Regex PlainBinding = new Regex(@"^\{Binding(\s+(Path=)?(?<path>[\w.]+))?"
+            + @"(\s*,\s*(Path=(?<path>[\w.]+)|Mode=(?<mode>\w+)|Source=\{StaticResource\s+(?<key>\w+)\}))*\s*\}$");
 
         private readonly object _root;
         private readonly Assembly _assembly;
@@ -70,7 +76,10 @@ namespace System.Windows.Markup
                 if (value.StartsWith("{}"))
                     value = value.Substring(2);
                 else if (value.StartsWith("{"))
+                {
+                    Bind(obj as FrameworkElement, Property(obj.GetType(), a.Name.LocalName), value);
                     continue;
+                }
                 string name = a.Name.LocalName;
                 int dot = name.IndexOf('.');
                 if (dot > 0)
@@ -197,6 +206,18 @@ namespace System.Windows.Markup
             return obj;
         }
 
+        /// <summary>Binds the element's property to a plain binding; any other markup extension is skipped.</summary>
+        private static void Bind(FrameworkElement element, PropertyInfo p, string text)
+        {
+            Match m = PlainBinding.Match(text);
+            if (element == null || p == null || !p.CanWrite || !m.Success)
+                return;
+            var binding = new Binding(m.Groups["path"].Value) { TwoWay = m.Groups["mode"].Value == "TwoWay" };
+            if (m.Groups["key"].Success)
+                binding.Source = Application.Current.Resources[m.Groups["key"].Value];
+            element.Bind(new BindingExpression(element, p.Name, p.PropertyType, v => p.SetValue(element, v), binding));
+        }
+
         private void Register(string name, object obj)
         {
             var element = obj as FrameworkElement;
@@ -239,7 +260,7 @@ namespace System.Windows.Markup
         }
 
         /// <summary>Leaves out a value the stand-in cannot read.</summary>
-        private static void Try(Action set)
+        internal static void Try(Action set)
         {
             try
             {
@@ -254,6 +275,20 @@ namespace System.Windows.Markup
             catch (ArgumentException)
             {
             }
+            catch (InvalidCastException)
+            {
+            }
+        }
+
+        /// <summary>A bound value for a property of that type: kept if it fits, else converted as the XAML values are.</summary>
+        internal static object Convert(object value, Type type)
+        {
+            Type t = Nullable.GetUnderlyingType(type) ?? type;
+            if (value == null || t.IsInstanceOfType(value))
+                return value;
+            if (value is string || t == typeof(string))
+                return Convert(System.Convert.ToString(value, CultureInfo.InvariantCulture), type);
+            return System.Convert.ChangeType(value, t, CultureInfo.InvariantCulture);
         }
 
         private static object Convert(string text, Type type)

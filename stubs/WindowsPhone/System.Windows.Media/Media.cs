@@ -1,8 +1,11 @@
 // Stand-in for the Windows Phone 8 SDK: System.Windows.Media colours, brushes, images and the visual tree
-// (VisualTreeHelper walks the element tree: panel children, content, items). Nothing is drawn.
+// (VisualTreeHelper walks the element tree: panel children, content, items). Nothing is drawn; an http:// image is
+// fetched, so that its ImageOpened or ImageFailed is raised.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
 using System.Windows.Controls;
 
 namespace System.Windows.Media
@@ -127,9 +130,12 @@ namespace System.Windows.Media.Imaging
         BackgroundCreation
     }
 
-    /// <summary>Keeps its URI; the image is never fetched or decoded, so ImageOpened and ImageFailed are not raised.</summary>
+    /// <summary>An http:// UriSource is fetched (through the proxy setting), never decoded: ImageOpened is raised on the UI
+    /// thread when the fetch succeeds, ImageFailed when it fails. Other URIs are only kept.</summary>
     public class BitmapImage : ImageSource
     {
+        private Uri _uriSource;
+
         public BitmapImage()
         {
         }
@@ -139,8 +145,38 @@ namespace System.Windows.Media.Imaging
             UriSource = uriSource;
         }
 
-        public Uri UriSource { get; set; }
+        public Uri UriSource
+        {
+            get { return _uriSource; }
+            set
+            {
+                _uriSource = value;
+                if (value != null && value.IsAbsoluteUri && value.Scheme == Uri.UriSchemeHttp)
+                    Fetch(value);
+            }
+        }
+
         public BitmapCreateOptions CreateOptions { get; set; }
+
+        private void Fetch(Uri uri)
+        {
+            Task.Run(async () =>
+            {
+                using (var client = new HttpClient())
+                    return (await client.GetAsync(uri)).IsSuccessStatusCode;
+            }).ContinueWith(t => Deployment.Current.Dispatcher.BeginInvoke(() =>
+            {
+                if (!t.IsFaulted && t.Result)
+                {
+                    if (ImageOpened != null)
+                        ImageOpened(this, new RoutedEventArgs());
+                }
+                else if (ImageFailed != null)
+                {
+                    ImageFailed(this, new ExceptionRoutedEventArgs());
+                }
+            }));
+        }
 
         public event EventHandler<RoutedEventArgs> ImageOpened;
         public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;

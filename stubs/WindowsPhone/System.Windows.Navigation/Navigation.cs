@@ -8,10 +8,7 @@ namespace System.Windows.Navigation
     public enum NavigationMode
     {
         New,
-        Back,
-        Forward,
-        Refresh,
-        Reset
+        Back
     }
 
     public sealed class NavigationService
@@ -24,7 +21,6 @@ namespace System.Windows.Navigation
         }
 
         public Uri Source { get { return _frame.CurrentSource; } }
-        public Uri CurrentSource { get { return _frame.CurrentSource; } }
         public bool CanGoBack { get { return _frame.CanGoBack; } }
         public IEnumerable<JournalEntry> BackStack { get { return _frame.BackStack; } }
 

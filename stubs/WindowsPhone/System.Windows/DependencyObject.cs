@@ -1,5 +1,5 @@
 // Stand-in for the Windows Phone 8 SDK: System.Windows dependency properties, kept as plain values per object;
-// a change calls the property's PropertyChangedCallback. Bindings are inert.
+// a change calls the property's PropertyChangedCallback. FrameworkElement.SetBinding keeps one bound.
 using System.Collections.Generic;
 using System.Windows.Threading;
 

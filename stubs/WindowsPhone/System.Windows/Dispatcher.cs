@@ -105,7 +105,6 @@ namespace System.Windows.Threading
         private System.Threading.Timer _timer;
 
         public TimeSpan Interval { get; set; }
-        public bool IsEnabled { get { return _timer != null; } }
 
         public event EventHandler Tick;
 

@@ -1,5 +1,6 @@
 // Stand-in for the Windows Phone 8 SDK: System.Windows.UIElement and FrameworkElement: the element tree (Parent,
-// children through VisualTreeHelper), x:Name scopes (FindName), Loaded/Unloaded when the tree is shown, and the
+// children through VisualTreeHelper), the inherited DataContext and the bindings that read it (evaluated again when it
+// changes or the element gets a parent), x:Name scopes (FindName), Loaded/Unloaded when the tree is shown, and the
 // input events, raised by the host through the Raise* methods. No layout or rendering.
 using System.Collections.Generic;
 using System.Windows.Data;
@@ -41,6 +42,7 @@ namespace System.Windows
         private object _dataContext;
         private bool _hasDataContext;
         private Dictionary<string, object> _names;
+        private List<BindingExpression> _bindings;
 
         public string Name { get; set; }
         public object Tag { get; set; }
@@ -58,30 +60,63 @@ namespace System.Windows
         public event RoutedEventHandler Loaded;
         public event RoutedEventHandler Unloaded;
 
-        /// <summary>Inherited from the parent unless set here; bindings are inert.</summary>
+        /// <summary>Inherited from the parent unless set here; setting it evaluates the bindings below.</summary>
         public object DataContext
         {
-            get
-            {
-                if (_hasDataContext)
-                    return _dataContext;
-                var parent = Parent as FrameworkElement;
-                return parent != null ? parent.DataContext : null;
-            }
+            get { return _hasDataContext ? _dataContext : InheritedDataContext; }
             set
             {
                 _dataContext = value;
                 _hasDataContext = true;
+                UpdateBindings();
             }
         }
 
-        internal bool HasOwnDataContext
+        internal object InheritedDataContext
         {
-            get { return _hasDataContext; }
+            get
+            {
+                var parent = Parent as FrameworkElement;
+                return parent != null ? parent.ChildDataContext : null;
+            }
+        }
+
+        /// <summary>The DataContext that this element's children inherit.</summary>
+        internal virtual object ChildDataContext
+        {
+            get { return DataContext; }
         }
 
         public void SetBinding(DependencyProperty dp, Binding binding)
         {
+            Bind(new BindingExpression(this, null, dp.PropertyType, v => SetValue(dp, v), binding));
+        }
+
+        /// <summary>Keeps the binding and evaluates it; one on DataContext comes first, as the others read it.</summary>
+        internal void Bind(BindingExpression binding)
+        {
+            if (_bindings == null)
+                _bindings = new List<BindingExpression>();
+            _bindings.Insert(binding.Property == "DataContext" ? 0 : _bindings.Count, binding);
+            binding.Update();
+        }
+
+        /// <summary>Evaluates the bindings of this element and of the elements below it, as their DataContext may have changed.</summary>
+        internal void UpdateBindings()
+        {
+            if (_bindings != null)
+                _bindings.ForEach(b => b.Update());
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(this); i++)
+            {
+                (VisualTreeHelper.GetChild(this, i) as FrameworkElement)?.UpdateBindings();
+            }
+        }
+
+        /// <summary>Writes the property's new value back through its two-way bindings.</summary>
+        internal void UpdateSource(string property, object value)
+        {
+            if (_bindings != null)
+                _bindings.FindAll(b => b.Property == property).ForEach(b => b.UpdateSource(value));
         }
 
         /// <summary>Looks the name up in the name scope of the XAML that created this element (or that this element is the root of).</summary>
@@ -132,6 +167,7 @@ namespace System.Windows
             if (fe == null)
                 return;
             fe.Parent = add ? parent : null;
+            fe.UpdateBindings();
             fe.SetLoaded(add && parent.IsLoaded);
         }
     }
