@@ -292,7 +292,7 @@ namespace Cytedex.Tests
             Until(phone, () => Get<Image>(phone, "chartImage").Source != null);
 
             phone = Open("/Views/StockPage.xaml?id=NOPE");
-            Assert.Equal(Visibility.Visible, Get<TextBlock>(phone, "updateFailedMsg").Visibility);
+            Until(phone, () => Get<TextBlock>(phone, "updateFailedMsg").Visibility == Visibility.Visible);
             Assert.Equal(Visibility.Collapsed, Get<ScrollViewer>(phone, "contents").Visibility);
         }
 

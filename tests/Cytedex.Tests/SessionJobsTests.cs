@@ -35,6 +35,8 @@ namespace Cytedex.Tests
                 Phone.OnUi(() => prompt.Answer(CustomMessageBoxResult.LeftButton));
                 Until(() => Setting("push_registration_successful_token") != null);
             }
+            // The first unread notification opens once the notifications, asked for at launch, have come.
+            Until(() => Setting("PressEngine.ReadNotifications") != null);
             Phone.Settle();
             return Phone.Screen();
         });
