@@ -127,9 +127,9 @@ namespace SydeVex.Networking
 
         private Uri GetHttpUri(NetworkRequest request)
         {
-            // Get and Put send the bare URL and ignore Parameters here. Post and Delete put the
+            // Put sends the bare URL and ignores Parameters here. Get, Post and Delete put the
             // parameters in the query string.
-            if (request.RequestType == RequestType.Get || request.RequestType == RequestType.Put)
+            if (request.RequestType == RequestType.Put)
                 return new Uri(request.Url);
 
             var allTextParams = request.Parameters.All(parameter => parameter.Value.MimeType == Parameter.MimeTypeTextPlain);
@@ -177,7 +177,7 @@ namespace SydeVex.Networking
 
                     await Task.Run(async delegate
                     {
-                        using (var httpResponse = await _httpClient.SendAsync(message))
+                        using (var httpResponse = await _httpClient.SendAsync(message, request.CancelToken))
                         {
                             // Headers are read before disposal and stay readable on the returned
                             // response.
@@ -278,7 +278,8 @@ namespace SydeVex.Networking
             {
                 // 26 times a value in [0,1), plus 65, floors to 65..90, an uppercase ASCII letter.
                 // The multipart boundary is therefore 10 such letters.
-                char ch = Convert.ToChar(Convert.ToInt32(Math.Floor(26 * random.NextDouble() + 65)));
+                char ch;
+                lock (random) ch = Convert.ToChar(Convert.ToInt32(Math.Floor(26 * random.NextDouble() + 65)));
                 builder.Append(ch);
             }
 
@@ -318,7 +319,7 @@ namespace SydeVex.Networking
             TResponse response = default(TResponse);
             Task<TResponse> responseTask = null;
 
-            // Cancellation is only checked before the request is started.
+            // Cancellation is checked before the request is started and passed on to the send.
             if (request.CancelToken.IsCancellationRequested)
             {
                 response = CancelResponse<TRequest, TResponse>();

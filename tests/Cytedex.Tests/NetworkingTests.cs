@@ -50,7 +50,7 @@ namespace Cytedex.Tests
         }
 
         [Fact]
-        public async Task TextParametersGoAsFormAndBinaryOnesAsMultipart()
+        public async Task TextParametersGoInTheQueryAndAsFormAndBinaryOnesAsMultipart()
         {
             var handler = new CapturingHandler();
             var launcher = new NetworkRequestLauncher(new HttpClient(handler));
@@ -61,6 +61,12 @@ namespace Cytedex.Tests
             Assert.Equal("application/x-www-form-urlencoded", handler.Request.Content.Headers.ContentType.MediaType);
             Assert.Equal("a+b=x%26y", handler.Body);
             Assert.Equal("?a+b=x%26y", handler.Request.RequestUri.Query);
+
+            var get = new NetworkRequest("http://app.newsdesk.example/form");
+            get.AddParameter("a b", "x&y");
+            await launcher.ExecuteAsync<NetworkRequest, NetworkResponse>(get);
+            Assert.Equal("?a+b=x%26y", handler.Request.RequestUri.Query);
+            Assert.Null(handler.Body);
 
             var multipart = new NetworkRequest("http://app.newsdesk.example/upload") { RequestType = RequestType.Put };
             multipart.Parameters.Add("file", new Parameter("file", new byte[] { 1, 2 }));
