@@ -50,8 +50,9 @@ namespace jalvoLio
 		/// </summary>
 		protected virtual void OnPack(StringBuilder builder)
 		{
-			if (packBuilderTrigger != null)
-				packBuilderTrigger(builder, new System.EventArgs());
+			EventHandler handler = packBuilderTrigger;
+			if (handler != null)
+				handler(builder, new System.EventArgs());
 		}
 
 		/*/

@@ -58,6 +58,11 @@ namespace Cytedex.Tests
             }
             Assert.Contains("&ns_ap_event=View", hits[1].Query);
             Assert.Contains("&id=9001", hits[1].Query);
+
+            int hidden = 0;
+            DAx.Meter.Dispatcher.Hidden += (a, m) => hidden++;
+            DAx.Meter.notify(jalvoLio.Events.DAx.EventType.Hidden, new Dictionary<string, string>());
+            Assert.Equal(1, hidden);
         }
 
         [Fact]
@@ -108,20 +113,23 @@ namespace Cytedex.Tests
         }
 
         [Fact]
-        public void AStartWithoutACleanExitIsACrashAndRunsCount()
+        public void AStartWithoutACleanExitIsACrashAfterANewVersionAnUpdateAndRunsCount()
         {
             Assert.NotNull(DAx.Meter);
             jalvoLio.Products.Applications.Store.FirstRun = false;
             Storage.set("runs", "5");
             Storage.set("lastRun", "1700000000");
             Storage.set("exitCode", "1700000000");
+            Storage.set("appVersion", "0.9");
 
             new jalvoLio.Products.Applications();
+            var start = new jalvoLio.Products.Applications.AppStartMeasurement(new jalvoLio.Events.Applications.EventArgs(jalvoLio.Events.Applications.EventType.Start));
 
             Assert.True(jalvoLio.Products.Applications.Store.Crashed);
             Assert.Equal("1700000000", jalvoLio.Products.Applications.Store.CrashedSession);
             Assert.Equal("6", jalvoLio.Products.Applications.Store.Runs.Value);
             Assert.Equal(jalvoLio.Products.Applications.Store.LastRun.Value, jalvoLio.Products.Applications.Store.ExitCode.Value);
+            Assert.Equal("0.9", start.GetLabel("ns_ap_updated")[0].Value);
 
             System.Windows.Application.Current.RaiseExit();
             Assert.Equal("0", jalvoLio.Products.Applications.Store.ExitCode.Value);

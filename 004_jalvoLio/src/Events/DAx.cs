@@ -107,7 +107,7 @@ namespace jalvoLio.Events
                 notify(type, new Dictionary<String, string>());
             }
             public void notify(EventType type, Dictionary<String, String> details){
-                DAx.EventArgs e = new DAx.EventArgs(new Event(type), details);
+                DAx.EventArgs e = new DAx.EventArgs(type, new Event(type), details);
                 jalvoLio.DAx.Measurement m = new jalvoLio.DAx.Measurement(e);
                 this.notify(e, m);
             }

@@ -43,8 +43,9 @@ namespace jalvoLio.Events
 		
 		protected virtual void OnSubmit(EventArgs a, Products.Form.Measurement m)
 		{
-			if (submitEvent != null)
-				submitEvent (a, m);
+			EventHandler handler = submitEvent;
+			if (handler != null)
+				handler (a, m);
 		}
 		
 		event EventHandler abandonEvent;
@@ -80,8 +81,9 @@ namespace jalvoLio.Events
 		
 		protected virtual void OnAbandon(EventArgs a, Products.Form.Measurement m)
 		{
-			if (abandonEvent != null)
-				abandonEvent (a, m);
+			EventHandler handler = abandonEvent;
+			if (handler != null)
+				handler (a, m);
         }
         
 		event EventHandler failureEvent;
@@ -117,8 +119,9 @@ namespace jalvoLio.Events
 		
 		protected virtual void OnFailure(EventArgs a, Products.Form.Measurement m)
 		{
-			if (failureEvent != null)
-				failureEvent (a, m);
+			EventHandler handler = failureEvent;
+			if (handler != null)
+				handler (a, m);
 		}
 
 		/// <summary>

@@ -34,8 +34,7 @@ namespace jalvoLio.Utils
         /// <returns>The Unix timestamp</returns>
         public static long UnixTime()
         {
-            // Uses local time, so the value is shifted by the device's UTC offset.
-            return Date.UnixTime(System.DateTime.Now);
+            return Date.UnixTime(System.DateTime.UtcNow);
         }
         /// <summary>
         /// Returns the timespan in milliseconds

@@ -38,7 +38,7 @@ namespace jalvoLio.Products.Labels.Application
 		/// Sets the assembly version; a stored version that is different and non-empty marks the
 		/// app as updated and keeps the old version.
 		/// </summary>
-		public VersionLabel (System.Reflection.Assembly assembly) : base("ns_ap_ver", "", Applications.Store.AppVersion)
+		public VersionLabel (System.Reflection.Assembly assembly) : base("ns_ap_ver", Applications.Store.AppVersion.Value, Applications.Store.AppVersion)
 		{
 			System.Reflection.AssemblyName name = new System.Reflection.AssemblyName (assembly.FullName);
 			this.Value = name.Version.ToString ();
