@@ -96,10 +96,10 @@ namespace Cytedex
                 messageTitle = AppResources.UpdateMessageTitlePlaceholder;
             }
 
-            // The title and message go into the query string without escaping, so a '&' or '#' in
-            // either of them changes how the page reads them.
+            // The title and message are escaped into the query string, so a '&' or '#' in either of
+            // them reaches the page as it is.
             PhoneApplicationFrame rootFrame = (Application.Current.RootVisual as PhoneApplicationFrame);            
-            rootFrame.Navigate(new Uri("/Views/UpdateRequiredPage.xaml?title=" + messageTitle + "&message=" + messageBody, UriKind.Relative));
+            rootFrame.Navigate(new Uri("/Views/UpdateRequiredPage.xaml?title=" + Uri.EscapeDataString(messageTitle) + "&message=" + Uri.EscapeDataString(messageBody), UriKind.Relative));
         }
 
         #endregion

@@ -58,8 +58,8 @@ namespace Cytedex
         public static void ShowArticleEvent(string acticleId, string articleTitle, string sectionName)
         {
             // Only sectionName and articleTitle are used; both must be non-null. The title keeps
-            // underscores and is not URI-escaped, unlike the stock name.
-            TrackEvent(new List<string> { sectionName.ToLower().Replace(" ", ""), articleTitle.ToLower().Replace(" ", "_") });
+            // underscores and is URI-escaped, like the stock name.
+            TrackEvent(new List<string> { sectionName.ToLower().Replace(" ", ""), Uri.EscapeDataString(articleTitle.ToLower().Replace(" ", "_")) });
         }
 
         internal static void ShowStockEvent(string stockId, string stockName)
@@ -111,6 +111,13 @@ namespace Cytedex
         // Receives Google Analytics response (ignored) 
         private static void StatsSentResponse(IAsyncResult callbackResult)
         {
+            try
+            {
+                ((HttpWebRequest)callbackResult.AsyncState).EndGetResponse(callbackResult).Close();
+            }
+            catch (WebException)
+            {
+            }
         }
     }
 }

@@ -36,13 +36,20 @@ namespace Cytedex
 
             String query = String.Format(QUERY_TEMPLATE, articleId, Uri.EscapeDataString(articleUrl), Uri.EscapeDataString(articleTitle), currentTimeMillis.ToString());
             HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(new Uri(query));
-            // Asynchronous and not awaited. The callback does nothing, so no outcome reaches the
-            // caller.
+            // Asynchronous and not awaited. The callback only ends the request, so no outcome
+            // reaches the caller.
             request.BeginGetResponse(StatsSentResponse, request);
         }
 
         private static void StatsSentResponse(IAsyncResult callbackResult)
         {
+            try
+            {
+                ((HttpWebRequest)callbackResult.AsyncState).EndGetResponse(callbackResult).Close();
+            }
+            catch (WebException)
+            {
+            }
         }
     }
 }

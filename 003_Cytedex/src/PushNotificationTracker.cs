@@ -34,8 +34,15 @@ namespace Cytedex
 
                     request.BeginGetResponse(asyncResult =>
                     {
-                        // The response is only disposed; its content is never read.
-                        using (HttpWebResponse response = request.EndGetResponse(asyncResult) as HttpWebResponse) { };
+                        // The response is only disposed; its content is never read, and a failed
+                        // report is dropped.
+                        try
+                        {
+                            using (HttpWebResponse response = request.EndGetResponse(asyncResult) as HttpWebResponse) { };
+                        }
+                        catch (WebException)
+                        {
+                        }
                     }, null);
                 }, request);
             }

@@ -367,10 +367,10 @@ namespace Backend
                     items = all.Where(s => (string)s["kind"] == "index");
                     break;
                 case "gainers":
-                    items = stocks.Where(s => (double)s["change"] > 0).OrderByDescending(s => (double)s["change"]).Take(5);
+                    items = stocks.Where(s => (double?)s["change"] > 0).OrderByDescending(s => (double)s["change"]).Take(5);
                     break;
                 case "losers":
-                    items = stocks.Where(s => (double)s["change"] < 0).OrderBy(s => (double)s["change"]).Take(5);
+                    items = stocks.Where(s => (double?)s["change"] < 0).OrderBy(s => (double)s["change"]).Take(5);
                     break;
                 case "popular":
                     items = stocks.OrderByDescending(s => (double)s["turnoverMillions"]).Take(5);
@@ -487,7 +487,8 @@ namespace Backend
 
         private static string Change(JsonObject entry)
         {
-            return ((double)entry["change"]).ToString("+0.00;-0.00;0.00", CultureInfo.InvariantCulture) + "%";
+            // A stock with no trades yet has no change.
+            return entry["change"] == null ? null : ((double)entry["change"]).ToString("+0.00;-0.00;0.00", CultureInfo.InvariantCulture) + "%";
         }
 
         private static string Millions(JsonObject entry)

@@ -53,6 +53,16 @@ namespace Cytedex.Tests
             Assert.Equal(articles, rows.Count(r => r.Article != null));
             Assert.Contains("noHeadlineArticlesText: TextBlock Text=\"Ei uutisia.\" Visibility=Collapsed", phone.Screen());
 
+            // A shown news box follows its item when the item changes.
+            string source = rows.First(r => r.NewsBox != null).NewsBox.Source + "?day=2";
+            var root = phone.OnUi(() => (System.Windows.Controls.Grid)phone.Page.FindName("LayoutRoot"));
+            var control = phone.OnUi(() => new Cytedex.Views.NewsBoxControl());
+            var browser = phone.OnUi(() => { root.Children.Add(control); return (Microsoft.Phone.Controls.WebBrowser)control.FindName("WebBrowser"); });
+            phone.OnUi(() => control.DataContext = new NewsBox { Source = source });
+            for (int i = 0; i < 50 && phone.OnUi(() => browser.Source) == null; i++) System.Threading.Thread.Sleep(100);
+            Assert.Equal(source, phone.OnUi(() => browser.Source?.ToString()));
+            phone.OnUi(() => root.Children.Remove(control));
+
             int first = rows.FindIndex(r => r.Article != null && !r.Article.Flash);
             Assert.StartsWith("page /Views/ArticlePage.xaml?sectionId=paauutiset&articleId=" + rows[first].Article.Id + "&", phone.Do("tap headlineArticleList " + first));
         }

@@ -197,6 +197,7 @@ namespace Cytedex.Tests
             phone.Do("back");
             phone.OnUi(() => { while (phone.Frame.CanGoBack) phone.Frame.RemoveBackEntry(); });
             Assert.Contains("(MainPage)", phone.Do("back"));
+            Assert.False(phone.OnUi(() => phone.Frame.CanGoBack));
         }
 
         [Fact]
@@ -290,6 +291,13 @@ namespace Cytedex.Tests
             Assert.Same(Application.Current.Resources["financeRedColor"], Get<TextBlock>(phone, "changePercentageValue").Foreground);
             Assert.Equal(AppResources.FinanceOrderBookDelayed.ToUpper(), Get<TextBlock>(phone, "orderBookTitle").Text);
             Until(phone, () => Get<Image>(phone, "chartImage").Source != null);
+
+            // A change of ten percent has its arrow; a stock with no change yet shows the page.
+            phone = Open("/Views/StockPage.xaml?id=TIETO");
+            Until(phone, () => Get<Grid>(phone, "LayoutRoot").DataContext is Stock);
+            Assert.Contains("icon-market-up", phone.OnUi(() => ((System.Windows.Media.Imaging.BitmapImage)Get<Image>(phone, "arrow").Source).UriSource.ToString()));
+            phone = Open("/Views/StockPage.xaml?id=QTCOM");
+            Until(phone, () => Get<ScrollViewer>(phone, "contents").Visibility == Visibility.Visible);
 
             phone = Open("/Views/StockPage.xaml?id=NOPE");
             Until(phone, () => Get<TextBlock>(phone, "updateFailedMsg").Visibility == Visibility.Visible);

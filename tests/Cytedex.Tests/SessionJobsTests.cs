@@ -134,6 +134,15 @@ namespace Cytedex.Tests
                 Assert.Contains("appbar \"" + Logout + "\"", screen);
                 Assert.True(SessionManager.Instance.LoggedIn);
                 Assert.Contains("appbar \"" + Logout + "\"", Phone.Do("open /Views/SectionsPage.xaml?section=yrittaminen"));
+
+                // Back from logging in again on the KL NYT and tag pages, their menus follow the login too.
+                foreach (string page in new[] { "/Views/KLNytArticlesPage.xaml", "/Views/TagWordArticlesPage.xaml?sectionId=korot&sectionName=Korot" })
+                {
+                    Phone.Do("open " + page);
+                    Phone.Do("appbar " + Logout);
+                    Phone.Do("appbar " + AppResources.MenuItemLoginText);
+                    Assert.Contains("appbar \"" + Logout + "\"", Reach("follow http://app.cytedex.fi/5/i/mobiili/kl_mobiili/login/submit?username=demo&password=demo", page));
+                }
             }
             finally
             {
@@ -179,7 +188,7 @@ namespace Cytedex.Tests
         [Fact]
         public void TheFirstUnreadNotificationOpensOnceAfterThePushPrompt()
         {
-            Assert.StartsWith("page /Views/NotificationPage.xaml?uri=" + NotificationUri, Consent.Value);
+            Assert.StartsWith("page /Views/NotificationPage.xaml?uri=" + Uri.EscapeDataString(NotificationUri), Consent.Value);
             Assert.Contains("n-welcome", (string[])Setting("PressEngine.ReadNotifications"));
             Assert.StartsWith("page /Views/MainPage.xaml", Phone.Do("open /Views/MainPage.xaml"));
         }

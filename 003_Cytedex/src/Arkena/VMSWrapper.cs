@@ -18,12 +18,12 @@ namespace Cytedex.Arkena
 
         public static async Task<Media> GetMedia(string videoId)
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             // The platform value is sent to the media API as given; it picks which variant of the
             // media description comes back.
             string url = Settings.GetMediaApiUrl(videoId, PLATFORM);
 
-            HttpResponseMessage response = await httpClient.GetAsync(url);
+            using HttpResponseMessage response = await httpClient.GetAsync(url);
 
             // A failed HTTP status yields null rather than an exception, so callers must handle a
             // null Media.
@@ -56,13 +56,13 @@ namespace Cytedex.Arkena
 
         public static async Task<Boolean> AddView(string videoId)
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
 
             string url = Settings.GetAddViewApiUrl(videoId);
 
             // The view is counted by a POST with no body; only the status code matters to the
             // result.
-            var response = await httpClient.PostAsync(url, null);
+            using var response = await httpClient.PostAsync(url, null);
 
             return response.IsSuccessStatusCode;
         }

@@ -235,8 +235,8 @@ namespace RaltaZa
             if (channel != null)
             {
                 // The URI is read before Close, because after closing it is no longer available to
-                // send in the unregister request.
-                var channelUri = channel.ChannelUri.ToString();
+                // send in the unregister request; before it has arrived, the registered one is sent.
+                var channelUri = channel.ChannelUri != null ? channel.ChannelUri.ToString() : GetChannelUuid();
 
                 channel.Close();
 

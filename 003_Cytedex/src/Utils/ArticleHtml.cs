@@ -262,7 +262,7 @@ namespace Cytedex.Utils
             html.Append(String.Format(".timestamp {{color:{0};font-size:{1};margin-top:0px;font-family:'Guardian Sans', Calibri, arial, sans-serif;}}", infoFontColor, contentFontSizeTimestamp));
             html.Append(String.Format(".category {{color:{0};background-color:{1};font-size:{2};font-weight:bold;font-family:'Guardian Sans', Calibri, arial, sans-serif;margin:0px 0px 0px 8px;padding:3px 6px 1px 6px;}}", categoryFontColor, categoryBackgroundColor, categoryFontSize));
             // Ingress still hard-coded in css
-            html.Append(String.Format(".ingress {{font-weight: bold; font-family:'Guardian Egyp', Times New Roman, arial, sans-serif;}}"));
+            html.Append(String.Format(".ingress {{font-weight: bold; font-family:'Guardian Egypt', Times New Roman, arial, sans-serif;}}"));
             html.Append(String.Format(".author {{font-size:{0};line-height:100%;font-weight: bold; font-family:'Guardian Sans', Calibri, 'Courier New', arial, sans-serif;}}", contentFontSizeAuthor));
             html.Append(String.Format(".imageauthor {{color:{0};font-size:{1};line-height:100%;text-transform:uppercase; font-family:'Guardian Sans', Calibri, arial, sans-serif;}}", infoFontColor, contentFontSizeTimestamp));
             html.Append(String.Format(".caption {{color:{0};font-size:{1};line-height:120%;background-color:{2}; padding: 15px 10px 10px 10px; width: 94%; display: block; margin-top: -8px; font-family:'Guardian Sans', Calibri, arial, sans-serif;}}", captionFontColor, captionFontSize, captionBackgroundColor));

@@ -10,7 +10,7 @@ namespace Cytedex.Utils
     {
         public static bool NavigateToNotificationPage(this NavigationService service, string notificationUri)
         {
-            Uri uri = new Uri(string.Format("/Views/NotificationPage.xaml?uri={0}", notificationUri), UriKind.Relative);
+            Uri uri = new Uri(string.Format("/Views/NotificationPage.xaml?uri={0}", Uri.EscapeDataString(notificationUri)), UriKind.Relative);
             // Returns whatever Navigate returns; the caller can check it to see whether navigation
             // started.
             return service.Navigate(uri);

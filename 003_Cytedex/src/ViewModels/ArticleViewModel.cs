@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 
 using PressEngine;
 using PressEngine.ExtensionMethods;
@@ -82,12 +83,13 @@ namespace Cytedex.ViewModels
                 Task<Media[]> taskGroup = Task.WhenAll(mediaTask.ToArray());
 
                 // This runs on the captured context so the bound collection changes on its owning
-                // thread. t.Result throws if any fetch failed.
+                // thread. Only the fetches that completed are added, so one failed fetch drops no
+                // other media.
                 taskGroup.ContinueWith(t =>
                 {
                     ObservableCollection<Media> media = Media;
 
-                    foreach (var video in t.Result)
+                    foreach (var video in mediaTask.Where(m => m.Status == TaskStatus.RanToCompletion).Select(m => m.Result))
                     {
                         media.Add(video);
                     }

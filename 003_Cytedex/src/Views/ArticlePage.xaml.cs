@@ -148,7 +148,7 @@ namespace Cytedex.Views {
                 ArticleContentBrowser.NavigateToString(""); // reset before navigating because otherwise scroll location may stay
                 ArticleContentBrowser.Base = "ArticleContent";
                 ArticleContentBrowser.Navigate(new Uri("Article.html", UriKind.Relative));
-            } catch (Exception ) { }
+            } catch (Exception ) { transitionOn = false; }
         }
 
         private void pageLoaded(object sender, EventArgs e) {

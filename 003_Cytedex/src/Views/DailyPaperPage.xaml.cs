@@ -224,9 +224,9 @@ namespace Cytedex.Views
             App.PressEngine.FeedLoadCompletedEvent -= OnFeedLoaded;
 
             // Cache the scroll offset in the ArticleList
-            ScrollViewer sv = ElementFinder.GetDescendantByType(sectionsPivot.SelectedItem as FrameworkElement, typeof(ScrollViewer)) as ScrollViewer;
+            ScrollViewer sv = ElementFinder.GetDescendantByType(_scrollTarget, typeof(ScrollViewer)) as ScrollViewer;
             // Read when leaving the page and restored on return; it stays 0 when no ScrollViewer
-            // is found under the selected item.
+            // is found under the tapped list.
             _scrollOffsetCache = sv != null ? sv.VerticalOffset : 0;
 
             base.OnNavigatedFrom(e);

@@ -37,9 +37,9 @@ namespace Cytedex.Views
         {
             InitializeComponent();
             setupAdContent();
-            // The lambda is never unsubscribed, so the ad model keeps every FinanceList alive and
-            // refreshes its ads for as long as the model lives.
-            App.PressEngine.GetAdModel().AdsChanged += () => { setupAdContent(); };
+            // The ads follow the ad model only while this view is shown (see FinanceList_Loaded),
+            // so the model does not keep a discarded view alive.
+            Unloaded += (s, e) => App.PressEngine.GetAdModel().AdsChanged -= setupAdContent;
         }
 
         private void setupAdContent()
@@ -131,7 +131,8 @@ namespace Cytedex.Views
 
         private void FinanceList_Loaded(object sender, RoutedEventArgs e)
         {
-
+            App.PressEngine.GetAdModel().AdsChanged += setupAdContent;
+            setupAdContent();
         }
 
         public FinanceData FinanceData

@@ -40,11 +40,10 @@ namespace Cytedex.Views
                 // containing "0.00%" shows as "-".
                 var val = "-";
 
-                // For "-" the method returns before ValueText is set, so the earlier text
-                // (initially "Default") stays visible.
+                // "-" means no data: it is shown as it is, with the still state.
                 if (mainValue == "-")
                 {
-                     return;
+                     VisualStateManager.GoToState(this, "Still", false);
                 }
                 else
                 {

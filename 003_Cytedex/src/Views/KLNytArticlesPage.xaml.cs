@@ -29,19 +29,16 @@ namespace Cytedex.Views
 
             App.PressEngine.LatestSectionAllVisual().ListButtonToBottom(AppResources.ArticlesLatestKLNytPageListButton);
             articleList.DataContext = App.PressEngine.LatestSectionAllVisual();
-
-            // Subscribed once here; OnNavigatedFrom removes it, so the menu text stops tracking
-            // login after leaving the page.
-            SessionManager.Instance.PropertyChanged += SessionManager_PropertyChanged;
-            UpdateLoginMenuItemText();
         }
 
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
-            // Both engine handlers are added on every arrival and removed in OnNavigatedFrom,
-            // keeping one subscription at a time.
+            // The engine and session handlers are added on every arrival and removed in
+            // OnNavigatedFrom, keeping one subscription at a time.
             App.PressEngine.FeedLoadCompletedEvent += OnFeedLoaded;
             App.PressEngine.IsLoadingChanged += UpdateLoadingOverlay;
+            SessionManager.Instance.PropertyChanged += SessionManager_PropertyChanged;
+            UpdateLoginMenuItemText();
 
             try
             {

@@ -95,19 +95,19 @@ namespace Cytedex
         {
             if (sender != null)
             {
-                var newItems = (e.NewItems as System.Collections.ICollection);
+                var items = (sender as System.Collections.ICollection);
 
-                if (newItems != null)
+                if (items != null)
                 {
                     if (sender == App.PressEngine.MainSection().Articles)
                     {
-                        // Only added items are counted, so a reset or removal leaves the text
-                        // unchanged.
-                        noHeadlineArticlesText.Visibility = newItems.Count > 0 ? Visibility.Collapsed : Visibility.Visible;
+                        // The whole collection is counted, so a reset or removal that empties it
+                        // shows the text too.
+                        noHeadlineArticlesText.Visibility = items.Count > 0 ? Visibility.Collapsed : Visibility.Visible;
                     }
                     else if (sender == App.PressEngine.LatestSection().Articles)
                     {
-                        noLatestArticlesText.Visibility = newItems.Count > 0 ? Visibility.Collapsed : Visibility.Visible;
+                        noLatestArticlesText.Visibility = items.Count > 0 ? Visibility.Collapsed : Visibility.Visible;
                     }
                 }
             }

@@ -106,21 +106,17 @@ namespace Cytedex.Views
 
             if (item != null)
             {
-                // Navigation runs only while _loaded is false.
-                if (!_loaded)
-                {
-                    // The Uri constructor throws on a null or malformed Source rather than
-                    // returning null.
-                    _newsUri = new Uri(item.Source);
+                // The Uri constructor throws on a null or malformed Source rather than
+                // returning null.
+                _newsUri = new Uri(item.Source);
 
-                    if (_newsUri != null)
-                    {
-                        WebBrowser.Navigate(_newsUri);
-                    }
-                    else
-                    {
-                        WebBrowser.NavigateToString("");
-                    }
+                if (_newsUri != null)
+                {
+                    WebBrowser.Navigate(_newsUri);
+                }
+                else
+                {
+                    WebBrowser.NavigateToString("");
                 }
             }
         }

@@ -15,6 +15,7 @@ namespace Cytedex.Views
     {
         private double _scrollOffsetCache;
         private ArticleList _scrollTarget;
+        private bool _removeFromBackStack;
 
         public SectionsPage()
         {
@@ -110,10 +111,13 @@ namespace Cytedex.Views
             App.PressEngine.FeedLoadCompletedEvent -= OnFeedLoaded;
 
             // Cache the scroll offset in the ArticleList
-            ScrollViewer sv = ElementFinder.GetDescendantByType(sectionsPivot.SelectedItem as FrameworkElement, typeof(ScrollViewer)) as ScrollViewer;
+            ScrollViewer sv = ElementFinder.GetDescendantByType(_scrollTarget, typeof(ScrollViewer)) as ScrollViewer;
             _scrollOffsetCache = sv != null ? sv.VerticalOffset : 0;
 
             SessionManager.Instance.PropertyChanged -= SessionManager_PropertyChanged;
+
+            if (_removeFromBackStack)
+                NavigationService.RemoveBackEntry();
 
             base.OnNavigatedFrom(e);
         }
@@ -128,8 +132,9 @@ namespace Cytedex.Views
                 // If no back entries, show main page 
                 // Skip the exit transition animation (TransitionPageStyle.Title.Inverted)
                 this.Style = Application.Current.Resources["TransitionPageStyleInverted"] as Style;
-                // Remove this page from back stack to return to app from main page
-                NavigationService.RemoveBackEntry();
+                // Remove this page from back stack to return to app from main page, once it is
+                // there (see OnNavigatedFrom)
+                _removeFromBackStack = true;
                 // Show main page
                 var uri = new Uri("/Views/MainPage.xaml", UriKind.Relative);
                 NavigationService.Navigate(uri);

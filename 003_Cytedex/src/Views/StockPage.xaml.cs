@@ -88,7 +88,7 @@ namespace Cytedex.Views
                     turnoverField.ValueExtra = string.Format("{0} {1}", stock.TurnoverUnits, AppResources.Units.ToLower());
                     turnoverField.Value = string.Format("{0} {1}", stock.TurnoverMillions, AppResources.MillionEuros);
 
-                    if (stock.ChangePercentage != null && stock.ChangePercentage.ValidateSignedNumber() == PressEngine.ExtensionMethods.NumberSign.Negative && !stock.ChangePercentage.Contains(ZERO_PERCENTAGE_PATTERN))
+                    if (stock.ChangePercentage != null && stock.ChangePercentage.ValidateSignedNumber() == PressEngine.ExtensionMethods.NumberSign.Negative && stock.ChangePercentage.Remove(0, 1) != ZERO_PERCENTAGE_PATTERN)
                     {
                         arrow.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/Icons/icon-market-down.png", UriKind.Relative));
                         changePercentageValue.Foreground = Application.Current.Resources["financeRedColor"] as System.Windows.Media.Brush;
@@ -97,7 +97,7 @@ namespace Cytedex.Views
                         // "1.25%".
                         changePercentageValue.Text = stock.ChangePercentage.Remove(0, 1);
                     }
-                    else if (stock.ChangePercentage != null && stock.ChangePercentage.ValidateSignedNumber() == PressEngine.ExtensionMethods.NumberSign.Positive && !stock.ChangePercentage.Contains(ZERO_PERCENTAGE_PATTERN))
+                    else if (stock.ChangePercentage != null && stock.ChangePercentage.ValidateSignedNumber() == PressEngine.ExtensionMethods.NumberSign.Positive && stock.ChangePercentage.Remove(0, 1) != ZERO_PERCENTAGE_PATTERN)
                     {
                         arrow.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/Icons/icon-market-up.png", UriKind.Relative));
                         changePercentageValue.Foreground = Application.Current.Resources["financeGreenColor"] as System.Windows.Media.Brush;
@@ -107,10 +107,10 @@ namespace Cytedex.Views
                     {
                         arrow.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("/Icons/icon-market-still.png", UriKind.Relative));
                         changePercentageValue.Foreground = Application.Current.Resources["financePurpleColor"] as System.Windows.Media.Brush;
-                        // Assumes a non-empty string here, and also reaches this branch when
-                        // ChangePercentage is null. A leading '0' means there is no sign to strip,
-                        // so "0.00%" stays as it is, while "+0.00%" becomes "0.00%".
-                        char c = stock.ChangePercentage[0];
+                        // Also reached when ChangePercentage is null or empty, which is shown as it
+                        // is. A leading '0' means there is no sign to strip, so "0.00%" stays as it
+                        // is, while "+0.00%" becomes "0.00%".
+                        char c = string.IsNullOrEmpty(stock.ChangePercentage) ? '0' : stock.ChangePercentage[0];
                         if (!c.Equals('0'))
                         {
                             changePercentageValue.Text = stock.ChangePercentage.Remove(0, 1);

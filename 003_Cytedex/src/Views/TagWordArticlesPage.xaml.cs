@@ -16,10 +16,6 @@ namespace Cytedex.Views
             this.InitializeComponent();
             Title.Text = "";
             this.articleList.DataContext = App.PressEngine.TagWordSectionVisual();
-            // This handler is removed in OnNavigatedFrom but only added here in the constructor,
-            // so after the page has been left once, login changes no longer update the menu text.
-            SessionManager.Instance.PropertyChanged += SessionManager_PropertyChanged;
-            UpdateLoginMenuItemText();
         }
 
         /// <summary>
@@ -29,9 +25,11 @@ namespace Cytedex.Views
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
             // These handlers are added on every arrival and removed in OnNavigatedFrom, so each
-            // visit holds only one subscription.
+            // visit holds only one subscription; the menu text catches up with the login state.
             App.PressEngine.FeedLoadCompletedEvent += OnFeedLoaded;
             App.PressEngine.IsLoadingChanged += UpdateLoadingOverlay;
+            SessionManager.Instance.PropertyChanged += SessionManager_PropertyChanged;
+            UpdateLoginMenuItemText();
             try
             {
                 // Only a fresh navigation loads the feed; on return from an article the loaded
