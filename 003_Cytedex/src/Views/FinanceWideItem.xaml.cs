@@ -37,7 +37,7 @@ namespace Cytedex.Views
             {
                 mainValue = value;
                 // If no branch matches, the text falls back to "-": a value with no sign and not
-                // containing "0.00%" shows as "-".
+                // "0.00%" shows as "-".
                 var val = "-";
 
                 // "-" means no data: it is shown as it is, with the still state.
@@ -49,7 +49,7 @@ namespace Cytedex.Views
                 {
                     // This runs first so that "-0.00%" and "+0.00%" both show the still icon as
                     // "0.00%" rather than as a move down or up.
-                    if (mainValue.Contains("0.00%"))
+                    if (mainValue.TrimStart('-', '+') == "0.00%")
                     {
                         val = mainValue.Replace("-", "");
                         val = val.Replace("+", "");
