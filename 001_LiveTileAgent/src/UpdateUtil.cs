@@ -31,7 +31,6 @@ namespace LiveTileAgent
                 // later tiles are skipped for this run.
                 foreach (ShellTile tile in ShellTile.ActiveTiles)
                 {
-                    String nav = tile.NavigationUri.ToString();
                     IEnumerable<KeyValuePair<string, string>> queryPairs = tile.NavigationUri.ParseQueryString();
                     // Any query string at all takes this branch. A tile whose query has no section
                     // key gets null, so the URL ends in "id=" with nothing after it.
@@ -64,26 +63,26 @@ namespace LiveTileAgent
             {
                 XElement bindingElem = xml.Element("visual").Element("binding");
                 String imageSmall = null;
-                String imageMedium = null;
+                String imageBig = null;
 
 
                 // Images are optional, and tiles still update with text alone.
-                XElement xsiimages = bindingElem.Element("images");
-                if (xsiimages != null)
+                XElement images = bindingElem.Element("images");
+                if (images != null)
                 {
-                    foreach (XElement xsiimage in xsiimages.Descendants("image"))
+                    foreach (XElement image in images.Descendants("image"))
                     {
                         // An image with no type or src attribute throws, and the tile is left
                         // unchanged.
-                        String type = xsiimage.Attribute("type").Value;
+                        String type = image.Attribute("type").Value;
                         if (type == "small")
-                            imageSmall = xsiimage.Attribute("src").Value;
+                            imageSmall = image.Attribute("src").Value;
                         else if (type == "big")
-                            imageMedium = xsiimage.Attribute("src").Value;
+                            imageBig = image.Attribute("src").Value;
                     }
                 }
                 UpdateTile(tile, bindingElem.Element("text").Value,
-                    imageSmall, imageMedium);
+                    imageSmall, imageBig);
             }
             catch (Exception)
             {
