@@ -84,8 +84,7 @@ namespace SydeVex.Networking
             {
                 if (values != null)
                 {
-                    var header = string.Join(" ", values);
-                    return header;
+                    return string.Join(" ", values);
                 }
             }
 
@@ -166,7 +165,7 @@ namespace SydeVex.Networking
                 {
                     // A header the request-header collection rejects, such as Content-Type,
                     // returns false here and is silently dropped.
-                    var success = message.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                    message.Headers.TryAddWithoutValidation(header.Key, header.Value);
                 }
 
                 HttpContent content = await GetHttpContent(request);
@@ -236,9 +235,7 @@ namespace SydeVex.Networking
 
             if (createUrlEncodedContent)
             {
-                var encodedContent = new FormUrlEncodedContent(request.Parameters.ToDictionary(param => param.Key, param => param.Value.Value));
-
-                return encodedContent;
+                return new FormUrlEncodedContent(request.Parameters.ToDictionary(param => param.Key, param => param.Value.Value));
             }
 
             var content = new MultipartFormDataContent(RandomString(10));
@@ -298,24 +295,21 @@ namespace SydeVex.Networking
             where TRequest : NetworkRequest
             where TResponse : NetworkResponse, new()
         {
-            var s = this;
-
-            return Task.Run(() => s.CreateTask<TRequest, TResponse>(request));
+            return Task.Run(() => CreateTask<TRequest, TResponse>(request));
         }
 
         public Task<TResponse> CreateTask<TRequest, TResponse>(TRequest request)
             where TRequest : NetworkRequest
             where TResponse : NetworkResponse, new()
         {
-            Task<TResponse> task = CreateHttpTask<TRequest, TResponse>(request);
-            return task;
+            return CreateHttpTask<TRequest, TResponse>(request);
         }
 
         public async Task<TResponse> ExecuteAsync<TRequest, TResponse>(TRequest request)
             where TRequest : NetworkRequest
             where TResponse : NetworkResponse, new()
         {
-            NetworkError networkException = null;
+            NetworkError networkError = null;
             TResponse response = default(TResponse);
             Task<TResponse> responseTask = null;
 
@@ -333,7 +327,7 @@ namespace SydeVex.Networking
                 }
                 catch (Exception e)
                 {
-                    networkException = NetworkError.FromException(e);
+                    networkError = NetworkError.FromException(e);
                 }
 
                 if (responseTask != null)
@@ -342,7 +336,7 @@ namespace SydeVex.Networking
                     if (responseTask.IsFaulted)
                     {
                         response = new TResponse();
-                        response.Error = networkException;
+                        response.Error = networkError;
                     }
                     else if (responseTask.IsCanceled)
                     {
