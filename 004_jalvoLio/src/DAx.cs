@@ -135,7 +135,7 @@ namespace jalvoLio
 				// "x?home".
 				if (value.Contains ('?') && !value.EndsWith ("?")) {
 
-					Dictionary<string, string> _CustomLabels = new Dictionary<string, string>();
+					Dictionary<string, string> queryLabels = new Dictionary<string, string>();
 					string lonePathOrQueryValue = "";
 
 					var customQuerystring = value.Substring (value.IndexOf ('?') + 1);
@@ -144,14 +144,14 @@ namespace jalvoLio
 						var splitKeypair = keypair.Split (new char[] { '=' });
 
 						if (splitKeypair.Length == 2) {
-							_CustomLabels [splitKeypair [0]] = Utils.Encoding.Encode (splitKeypair [1]);
+							queryLabels [splitKeypair [0]] = Utils.Encoding.Encode (splitKeypair [1]);
 						} else if (splitKeypair.Length == 1) {
 							lonePathOrQueryValue = Utils.Encoding.Encode (splitKeypair [0]);
 						}
 					}
 
-					if (_CustomLabels.Count > 0)
-						CustomLabels = _CustomLabels;
+					if (queryLabels.Count > 0)
+						CustomLabels = queryLabels;
 
 					//strip the querystring after applying labels
 					value = value.Remove (value.IndexOf ('?') + 1);
@@ -193,7 +193,7 @@ namespace jalvoLio
 				if(!String.IsNullOrEmpty(value) && uint.TryParse(value, out id))
 				{
 					c2id = value;
-					this.PixelURL = String.Format ("http://b.metrics.example/p2?c2={0000000}", id);
+					this.PixelURL = String.Format ("http://b.metrics.example/p2?c2={0}", id);
 				}
 			}
 		}

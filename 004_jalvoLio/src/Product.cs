@@ -104,7 +104,7 @@ namespace jalvoLio
             {
                 // The measurement's packaged query is appended directly, so the base URL must
                 // already end where parameters begin.
-                String URL = basePixelURL + (this.Measurement).Package();
+                String URL = basePixelURL + this.Measurement.Package();
                 // Truncated to at most 2048 characters; the cut may split an escaped sequence or
                 // parameter.
                 if(URL.Length > 2048){

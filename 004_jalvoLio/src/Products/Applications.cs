@@ -32,8 +32,7 @@ namespace jalvoLio.Products
 			string lastRun = Store.LastRun.Value;
 			string exitCode = Store.ExitCode.Value;
 
-			string timestamp;
-			timestamp = Date.UnixTime ().ToString ();
+			string timestamp = Date.UnixTime ().ToString ();
 
 			// An empty run counter marks the first run; it takes priority, so a first run is never
 			// also reported as a crash.
@@ -80,8 +79,8 @@ namespace jalvoLio.Products
 		/// </summary>
 		public void Dispatcher_OnDispatch (Events.Metrics.IEventArgs a, IMeasurement m)
 		{
-			jalvoLio.Products.Applications.Measurement p = (m as jalvoLio.Products.Applications.Measurement);
-			p.SetLabel(new jalvoLio.Labels.PrivilegedLabel("c3", m.GetLabel("ns_ap_event")[0].Value, false));
+			jalvoLio.Products.Applications.Measurement measurement = m as jalvoLio.Products.Applications.Measurement;
+			measurement.SetLabel(new jalvoLio.Labels.PrivilegedLabel("c3", m.GetLabel("ns_ap_event")[0].Value, false));
 		}
 
 		/*/
@@ -157,8 +156,8 @@ namespace jalvoLio.Products
 				SetLabel (new PrivilegedLabel ("ns_ap_usage", (e.Created - DAx.Meter.genesis).ToString (), false));
 				this.SetLabel(new PrivilegedLabel("c10", "winphone7", false));
 
-				System.Windows.Interop.Content windowlet = (System.Windows.Application.Current.Host.Content);
-				SetLabel(new PrivilegedLabel("ns_ap_res", windowlet.ActualWidth + "x" + windowlet.ActualHeight, false));
+				System.Windows.Interop.Content content = System.Windows.Application.Current.Host.Content;
+				SetLabel(new PrivilegedLabel("ns_ap_res", content.ActualWidth + "x" + content.ActualHeight, false));
 			}
 		}
 

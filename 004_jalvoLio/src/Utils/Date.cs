@@ -20,7 +20,7 @@ namespace jalvoLio.Utils
             // Divides raw ticks by padding; ticks are 100 ns, so a padding of 10000 yields
             // milliseconds. DateTime.Kind is ignored, so the result carries no time zone
             // correction. Padding of zero throws.
-            return (dt.Ticks - startUnix.Ticks) / (padding);
+            return (dt.Ticks - startUnix.Ticks) / padding;
         }
         public static long UnixTime(System.DateTime dt)
         {
