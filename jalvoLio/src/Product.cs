@@ -131,7 +131,7 @@ namespace jalvoLio
                         WebClient.DownloadStringCompleted += handler;
                         WebClient.DownloadStringAsync(Process());
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                     }
                 }

@@ -63,7 +63,7 @@ namespace jalvoLio.Utils
                     return false;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Any storage failure is reported as an absent key.
                 return false;
@@ -90,7 +90,7 @@ namespace jalvoLio.Utils
                     return "";
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return "";
             }
@@ -111,7 +111,7 @@ namespace jalvoLio.Utils
                     IsolatedStorageSettings.ApplicationSettings[key.StartsWith(baseName) ? key : baseName + key] = value;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Not able to store value
                 DAx.Anonymous = true;
@@ -130,7 +130,7 @@ namespace jalvoLio.Utils
                     IsolatedStorageSettings.ApplicationSettings.Save();
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Not able to get the Settings
                 DAx.Anonymous = true;
