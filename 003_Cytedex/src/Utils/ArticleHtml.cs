@@ -346,13 +346,13 @@ namespace Cytedex.Utils
             }
 
             // Finally, save the new one
-            StreamResourceInfo i = Application.GetResourceStream(new Uri(fontResourceName, UriKind.Relative));
+            StreamResourceInfo fontResource = Application.GetResourceStream(new Uri(fontResourceName, UriKind.Relative));
 
             using (var stream = new IsolatedStorageFileStream(file, FileMode.Create, storageFile))
             using (var writer = new BinaryWriter(stream))
-            using (var reader = new BinaryReader(i.Stream))
+            using (var reader = new BinaryReader(fontResource.Stream))
             {
-                long totalBytes = i.Stream.Length;
+                long totalBytes = fontResource.Stream.Length;
                 int bytesRead = 0;
                 byte[] chunk = new byte[32];
                 // The loop relies on the stream length; each read copies only the bytes actually

@@ -45,8 +45,6 @@ namespace Cytedex.Utils
             string timeString = (string)value;
             string paramString = parameter as string;
 
-            SessionManager sessionMngr = SessionManager.Instance;
-
             // Add "delay notice" if necessary
             if (timeString != null && paramString != null)
             {

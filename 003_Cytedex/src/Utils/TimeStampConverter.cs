@@ -19,8 +19,8 @@ namespace Cytedex.Utils
 
             // A dot followed by four digits becomes a lone dot, so "05.03.2024 klo 10:15" turns
             // into "05.03. klo 10:15". Only the fallback output uses this.
-            Regex fractionalPart = new Regex(@"\.\d{4}");
-            publicationTime = fractionalPart.Replace(publicationTime, ".");
+            Regex yearPart = new Regex(@"\.\d{4}");
+            publicationTime = yearPart.Replace(publicationTime, ".");
 
             if (publicationTime != null && timeStampFormat != null)
             {
@@ -34,11 +34,11 @@ namespace Cytedex.Utils
                         string realPublicationTime = ((string)value).Replace(" klo ", "  ");
                         // Text from "(P" onward marks an edited article. It is cut off, and the
                         // updated prefix is added, only when "(P" is not at the start.
-                        int commentNotMarkStart = realPublicationTime.IndexOf("(P");
-                        bool editedArticle = commentNotMarkStart > 0;
+                        int editMarkStart = realPublicationTime.IndexOf("(P");
+                        bool editedArticle = editMarkStart > 0;
                         if (editedArticle)
                         {
-                            realPublicationTime = realPublicationTime.Substring(0, commentNotMarkStart);
+                            realPublicationTime = realPublicationTime.Substring(0, editMarkStart);
                             prefix = AppResources.UpdatedTimePrefix + " ";
                         }
                         DateTime ts;

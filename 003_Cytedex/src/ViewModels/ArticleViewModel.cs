@@ -125,10 +125,10 @@ namespace Cytedex.ViewModels
 
             if (videoType == ArticleVideo.VideoType.Arkena)
             {
-                Task<bool> hello = Arkena.VMSWrapper.AddView(media.MediaId);
+                Task<bool> addViewTask = Arkena.VMSWrapper.AddView(media.MediaId);
 
                 // The player launches after AddView finishes, whatever its result.
-                hello.ContinueWith(t => { Arkena.PlayerLauncher.Launch(media.Substream); });
+                addViewTask.ContinueWith(t => { Arkena.PlayerLauncher.Launch(media.Substream); });
             }
             else if (videoType == ArticleVideo.VideoType.YouTube)
             {

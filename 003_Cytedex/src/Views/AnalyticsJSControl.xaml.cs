@@ -22,7 +22,7 @@ namespace Cytedex.Views
         /// While the browser is not loaded, only one event is held; a later one replaces it.
         /// </summary>
         private bool _browserReady;
-        private string _pendindEvent;
+        private string _pendingEvent;
         
         public AnalyticsJSControl()
         {
@@ -53,7 +53,7 @@ namespace Cytedex.Views
                 // Queue event until the browser is ready.
                 if (!TryRunScript(url))
                 {
-                    _pendindEvent = url;
+                    _pendingEvent = url;
                 }
             }
         }
@@ -62,10 +62,10 @@ namespace Cytedex.Views
         {
             _browserReady = true;
             // The queued event is sent once the browser loads, then cleared.
-            if (_pendindEvent != null)
+            if (_pendingEvent != null)
             {
-                TryRunScript(_pendindEvent);
-                _pendindEvent = null;
+                TryRunScript(_pendingEvent);
+                _pendingEvent = null;
             }
         }
 

@@ -54,10 +54,8 @@ namespace Cytedex.Views
                 // it's an article
                 if (item.Article != null && !item.Article.Flash)
                 {
-                    string id = item.Article.Id;
-
                     var args = new ArticleListItemTappedEventArgs();
-                    args.SelectedId = id;
+                    args.SelectedId = item.Article.Id;
 
                     // Raised without a null check; with no subscriber the exception is swallowed
                     // below.

@@ -29,7 +29,7 @@ namespace Cytedex.Views
         /// <summary>
         /// The image height plus 20.
         /// </summary>
-        private const int TALL_TOPROW_HEIGHT = 123 + 20;
+        private const int TALL_TOPROW_HEIGHT = TALL_IMAGE_HEIGHT + 20;
 
         public ArticleListItemImageAndText()
         {

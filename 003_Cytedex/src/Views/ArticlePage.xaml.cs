@@ -296,13 +296,13 @@ namespace Cytedex.Views {
             string doubleAdCode;
             App.PressEngine.GetAdModel().GetAdDictionary(AdModel.Target.SECTION_ARTICLE).TryGetValue((int)SpecialAdZones.DOUBLE_ARTICLE, out doubleAdCode);
 
-            string[] additionalDFPAdZones;
+            string[] springIds;
             if (_isDailyPaperArticle)
-                additionalDFPAdZones = new string[] { "Päivän lehti", App.PressEngine.GetSection(_sectionId).Name };
+                springIds = new string[] { "Päivän lehti", App.PressEngine.GetSection(_sectionId).Name };
             else
-                additionalDFPAdZones = new string[] { App.PressEngine.GetSection(_sectionId).Name };
+                springIds = new string[] { App.PressEngine.GetSection(_sectionId).Name };
 
-            return ArticleHtml.GenerateHtml(_viewModel.Article, doubleAdCode, additionalDFPAdZones, _isDailyPaperArticle, _disableTagWordClick);
+            return ArticleHtml.GenerateHtml(_viewModel.Article, doubleAdCode, springIds, _isDailyPaperArticle, _disableTagWordClick);
         }
         
         private void ArticleContentBrowser_DoubleTap(object sender, System.Windows.Input.GestureEventArgs e) {

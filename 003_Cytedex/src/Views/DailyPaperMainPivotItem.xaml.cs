@@ -51,14 +51,12 @@ namespace Cytedex.Views
         {
             DailyPaperSelectionArgs selectedPaper = new DailyPaperSelectionArgs();
 
-            string selectedId = "";
             // Defaults to today's paper, used when the tap comes from anything other than a list
             // item.
             selectedPaper.SelectedDay = DailyPaper.createId(App.PressEngine.DailyPaperDate(""));
             if (sender.GetType() == typeof(DailyPaperListItem))
             {
-                selectedId = (sender as DailyPaperListItem).Id;
-                selectedPaper.SelectedDay = selectedId;
+                selectedPaper.SelectedDay = (sender as DailyPaperListItem).Id;
             }
 
             // Throws if no handler is attached to DailyPaperSelected.

@@ -28,9 +28,7 @@ namespace Cytedex.Views
         public DailyPaperPage()
         {
             InitializeComponent();
-            ObservableCollection<PressEngine.VisualItemContainer> scv =
-                App.PressEngine.CurrentPaperSectionsVisual;
-            this.sectionsPivot.ItemsSource = scv;
+            this.sectionsPivot.ItemsSource = App.PressEngine.CurrentPaperSectionsVisual;
 
             LoadingFailedControl.AddManagedUri(LOGIN_URL_REGEX);
             LoadingFailedControl.ManagedUriNavigation += LoadingFailedControl_ManagedUriNavigation;
@@ -170,10 +168,9 @@ namespace Cytedex.Views
                 App.PressEngine.setCurrentPaper(date);
             }
 
-            ObservableCollection<PressEngine.VisualItemContainer> scv = App.PressEngine.CurrentPaperSectionsVisual;
             // The engine's collection is bound again because setCurrentPaper may have replaced the
             // instance the constructor bound.
-            this.sectionsPivot.ItemsSource = scv;
+            this.sectionsPivot.ItemsSource = App.PressEngine.CurrentPaperSectionsVisual;
 
 
             this.Date.Text = App.PressEngine.DailyPaperDate(date);

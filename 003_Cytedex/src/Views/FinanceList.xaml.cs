@@ -363,7 +363,7 @@ namespace Cytedex.Views
         }
 
         private FinanceWideItem createWideItem(string title, string mainValue = "", string currentValue = "", string subtitle = "", string time = "") {
-            var item = new FinanceWideItem
+            return new FinanceWideItem
             {
                 Title = title,
                 MainValue = mainValue,
@@ -373,8 +373,6 @@ namespace Cytedex.Views
                 Height = 80,
                 Margin = new Thickness(0, 0, 0, 0)
             };
-
-            return item;
         }
 
         internal void HandleOverlayVisible(bool visible) {
