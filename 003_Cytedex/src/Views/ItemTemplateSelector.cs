@@ -24,11 +24,9 @@ namespace Cytedex.Views
         public static DependencyProperty ShowTimeProperty =
             DependencyProperty.Register("ShowTime", typeof(bool), typeof(ItemTemplateSelector), new PropertyMetadata(false));
         /// <summary>
-        /// The field name differs from the registered name "ShowTitleOnly"; bindings go by the
-        /// registered name. The default is true, so the title-only layouts are used unless this is
-        /// set to false.
+        /// The default is true, so the title-only layouts are used unless this is set to false.
         /// </summary>
-        public static DependencyProperty ShowImageProperty =
+        public static DependencyProperty ShowTitleOnlyProperty =
             DependencyProperty.Register("ShowTitleOnly", typeof(bool), typeof(ItemTemplateSelector), new PropertyMetadata(true));
         public static DependencyProperty ShowLargeItemProperty =
             DependencyProperty.Register("ShowLargeItem", typeof(bool), typeof(ItemTemplateSelector), new PropertyMetadata(false));
@@ -47,8 +45,8 @@ namespace Cytedex.Views
 
         public bool ShowTitleOnly
         {
-            get { return (bool) GetValue(ShowImageProperty); }
-            set { SetValue(ShowImageProperty, value); }
+            get { return (bool) GetValue(ShowTitleOnlyProperty); }
+            set { SetValue(ShowTitleOnlyProperty, value); }
         }
 
         public bool ShowLargeItem

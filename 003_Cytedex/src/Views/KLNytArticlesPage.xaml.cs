@@ -49,7 +49,7 @@ namespace Cytedex.Views
                     analyticsJSControl.SendSpringEvent(new string[] { "KL NYT" });
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
             	
             }
@@ -99,7 +99,7 @@ namespace Cytedex.Views
             {
                 UpdateLoadingOverlay();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             	
             }
@@ -137,7 +137,7 @@ namespace Cytedex.Views
 
                 UpdateLoadingOverlay();
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
             	
             }
@@ -166,8 +166,7 @@ namespace Cytedex.Views
             }
             else
             {
-                App app=(App)Application.Current;
-                app.ShowLoginPage();
+                ((App)Application.Current).ShowLoginPage();
             }
         }
     }

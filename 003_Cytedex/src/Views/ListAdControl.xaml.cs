@@ -47,11 +47,9 @@ namespace Cytedex.Views
             WebBrowser.Loaded += WebBrowser_Loaded;
             BlockingCanvas.Tap += TapHandler;
 
-            Binding binding = new Binding();
-
             // An empty Binding has no path, so it takes the whole DataContext; this wires
             // DataContext changes into datacontext_PropertyChanged.
-            SetBinding(ListenAttachedProperty, binding);
+            SetBinding(ListenAttachedProperty, new Binding());
         }
 
 
@@ -135,11 +133,11 @@ namespace Cytedex.Views
             try
             {
                 string[] separator = new string[] { "||" };
-                string[] tempSArr = args.Value.Split(separator, StringSplitOptions.RemoveEmptyEntries);
-                if (tempSArr.Length == 2)
+                string[] parts = args.Value.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length == 2)
                 {
-                    string prop = tempSArr[0];
-                    string val = tempSArr[1];
+                    string prop = parts[0];
+                    string val = parts[1];
                     if (prop == "URL")
                     {
                         _adLinkUrl = val;

@@ -118,10 +118,10 @@ namespace Cytedex.Views
 
         private void Browser_Loaded(object sender, RoutedEventArgs e)
         {
-            string ulrOptionalParams = PressEngine.SessionManager.DeviceURLParamsToUri(_webPageUrl);
+            string deviceParams = PressEngine.SessionManager.DeviceURLParamsToUri(_webPageUrl);
             // Device parameters from SessionManager are appended to the login address before
             // loading.
-            Browser.Navigate(new System.Uri(_webPageUrl + ulrOptionalParams));
+            Browser.Navigate(new System.Uri(_webPageUrl + deviceParams));
         }
 
         private void Browser_Navigating(object sender, NavigatingEventArgs e)

@@ -17,7 +17,7 @@ namespace Cytedex.Views
 
         private void LogoImage_Tap(object sender, GestureEventArgs e)
         {
-            var rootFrame = ((App)Application.Current).RootVisual as PhoneApplicationFrame;
+            var rootFrame = Application.Current.RootVisual as PhoneApplicationFrame;
             // With no back history the main page is opened fresh; otherwise the stack is unwound
             // back to its first page.
             if (!rootFrame.CanGoBack)

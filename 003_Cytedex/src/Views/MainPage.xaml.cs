@@ -34,10 +34,10 @@ namespace Cytedex
             // Both lists watch their section's Articles so the "no articles" text follows the
             // contents.
             headlineArticleList.DataContext = App.PressEngine.MainSectionVisual();
-            App.PressEngine.MainSection().Articles.CollectionChanged += NotifyCollectionChangedEventHandler;
+            App.PressEngine.MainSection().Articles.CollectionChanged += Articles_CollectionChanged;
             App.PressEngine.LatestSectionMainPageVisual().ListButtonToBottom(AppResources.ArticlesLatestMainPageListButton);
             latestArticleList.DataContext = App.PressEngine.LatestSectionMainPageVisual();
-            App.PressEngine.LatestSection().Articles.CollectionChanged += NotifyCollectionChangedEventHandler;
+            App.PressEngine.LatestSection().Articles.CollectionChanged += Articles_CollectionChanged;
 
             categoryList.ItemsSource = App.PressEngine.SectionsForCategoriesPage();
             dailyPaperItem.DailyPaperSelected += dailyPaperItem_DailyPaperSelected;
@@ -91,7 +91,7 @@ namespace Cytedex
             NavigationService.NavigateToDailyPaperPage(args.SelectedDay);
         }
 
-        public void NotifyCollectionChangedEventHandler(object sender, NotifyCollectionChangedEventArgs e)
+        public void Articles_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (sender != null)
             {

@@ -54,8 +54,8 @@ namespace Cytedex.Views
         public NewsBoxControl()
         {
             InitializeComponent();
-            Loaded += new RoutedEventHandler(ListNewsControl_Loaded);
-            Unloaded += new RoutedEventHandler(ListNewsControl_Unloaded);
+            Loaded += new RoutedEventHandler(NewsBoxControl_Loaded);
+            Unloaded += new RoutedEventHandler(NewsBoxControl_Unloaded);
             WebBrowser.ScriptNotify += new EventHandler<NotifyEventArgs>(ScriptNotifyHandler);
             WebBrowser.Loaded += new RoutedEventHandler(WebBrowser_Loaded);
             
@@ -65,13 +65,13 @@ namespace Cytedex.Views
         }
 
         
-        private void ListNewsControl_Loaded(object sender, RoutedEventArgs e)
+        private void NewsBoxControl_Loaded(object sender, RoutedEventArgs e)
         {
             _loaded = true;
         }
 
 
-        private void ListNewsControl_Unloaded(object sender, RoutedEventArgs e)
+        private void NewsBoxControl_Unloaded(object sender, RoutedEventArgs e)
         {
             _loaded = false;
 
@@ -93,7 +93,7 @@ namespace Cytedex.Views
                 // First navigation happens here once the browser template exists.
                 UpdateHtml();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             	
             }
@@ -138,7 +138,7 @@ namespace Cytedex.Views
                         int height = Int32.Parse(eventValue);
 
                         // Scales the reported page height to control units, e.g. 100 becomes 144.
-                        double height2 = height * 1.44;
+                        double scaledHeight = height * 1.44;
 
                         if (height == 0)
                         {
@@ -149,15 +149,15 @@ namespace Cytedex.Views
                         }
                         else
                         {
-                            LayoutRoot.Height = height2;
+                            LayoutRoot.Height = scaledHeight;
                             LayoutRoot.Margin = new Thickness(0, 0, 0, 40);
                         }
 
-                        WebBrowser.Height = height2;
+                        WebBrowser.Height = scaledHeight;
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             	
             }
@@ -176,7 +176,7 @@ namespace Cytedex.Views
                     OpenLinkToExternalBrowser(e.Uri);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             	
             }

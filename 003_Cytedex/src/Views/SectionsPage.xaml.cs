@@ -61,10 +61,10 @@ namespace Cytedex.Views
                 if (e.NavigationMode == System.Windows.Navigation.NavigationMode.New && NavigationContext.QueryString.ContainsKey("section"))
                 {
                     string sid = NavigationContext.QueryString["section"];
-                    ObservableCollection<PressEngine.Section> myList = App.PressEngine.SectionsForCategoriesPage();
-                    for (int i = 0; i < myList.Count; i++)
+                    ObservableCollection<PressEngine.Section> sections = App.PressEngine.SectionsForCategoriesPage();
+                    for (int i = 0; i < sections.Count; i++)
                     {
-                        if (myList[i].Id == sid)
+                        if (sections[i].Id == sid)
                         {
                             sectionsPivot.SelectedIndex = i;
                             break;
@@ -293,8 +293,7 @@ namespace Cytedex.Views
             }
             else
             {
-                App currentApp = (App)System.Windows.Application.Current;
-                currentApp.ShowLoginPage();
+                ((App)Application.Current).ShowLoginPage();
             }
         }
         #endregion Login

@@ -97,11 +97,10 @@ namespace Cytedex.Views
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            // The "as" test makes this skip any DataContext that is not a Section, including null.
-            if (DataContext as Section is Section && (DataContext as Section).Id == "blog")
+            // The type test makes this skip any DataContext that is not a Section, including null.
+            if (DataContext is Section && (DataContext as Section).Id == "blog")
             {
-                var b = new BitmapImage(new Uri("/Icons/blogit.png", UriKind.RelativeOrAbsolute));
-                BgImage.Source = b;
+                BgImage.Source = new BitmapImage(new Uri("/Icons/blogit.png", UriKind.RelativeOrAbsolute));
             }
         }
     }

@@ -52,11 +52,10 @@ namespace Cytedex.Views
         /// </summary>
         private void sendSelectedItemChangedEvent(Section section)
         {
-            var tileListSelectedItemEventArgs = new TileListSelectedItemEventArgs
+            SelectedItemChanged(this, new TileListSelectedItemEventArgs
             {
                 SelectedId = section.Id
-            };
-            SelectedItemChanged(this, tileListSelectedItemEventArgs);
+            });
         }
 
         /// <summary>

@@ -66,11 +66,11 @@ namespace Cytedex.Views
         {
             try
             {
-                string tempUrl = SessionManager.DeviceURLParamsToUri(uri);
+                string deviceParams = SessionManager.DeviceURLParamsToUri(uri);
                 // The device parameters are appended to the raw string, so uri must already be in
                 // a form that accepts them. _uri keeps the full address so Browser_Navigating lets
                 // this exact load through.
-                _uri = new Uri(uri + tempUrl, UriKind.Absolute);
+                _uri = new Uri(uri + deviceParams, UriKind.Absolute);
                 Browser.Source = _uri;
             }
             catch (Exception)
