@@ -24,7 +24,7 @@ namespace Cytedex
 
         public const string BASE_HOSTNAME = "app.cytedex.fi";
         public const string pushNotificationChannel = "Cytedex";
-        private static readonly string PUSH_FINANCE_SECRET = "http://app.cytedex.fi/market/front";
+        private static readonly string PUSH_FINANCE_URL = "http://app.cytedex.fi/market/front";
 
         private static PressEngineModel _pressEngine = null;
         private static NotificationManager _notificationManager = null;
@@ -318,7 +318,7 @@ namespace Cytedex
                 e.Cancel = true;
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
-                        ((Frame)RootFrame).Navigate(new Uri("/Views/MainPage.xaml", UriKind.Relative));
+                        RootFrame.Navigate(new Uri("/Views/MainPage.xaml", UriKind.Relative));
                     });
                 (Application.Current as App).pushNotificationReceived(uri, null, true);
             }
@@ -390,7 +390,7 @@ namespace Cytedex
         {
             // An exact match on this URL sends the notification to the market list; any other
             // non-empty URL is treated as an article link.
-            if (toastUri == PUSH_FINANCE_SECRET)
+            if (toastUri == PUSH_FINANCE_URL)
             {
                 handlePushNotificationFinance(uuid, title, isInterruptive);
             }
@@ -401,17 +401,17 @@ namespace Cytedex
                 // "123".
                 string[] split = toastUri.Split(new string[] { "/" }, StringSplitOptions.None);
                 string[] seq = split[split.Length - 1].Split(new string[] { "article=" }, StringSplitOptions.None);
-                string acticleId = seq[seq.Length - 1];
+                string articleId = seq[seq.Length - 1];
 
-                ArticlePage page = ((ContentControl)(RootFrame)).Content as ArticlePage;
+                ArticlePage page = RootFrame.Content as ArticlePage;
                 // No new notification is raised when the article page is already showing that same
                 // article.
-                if (page == null || page.getCurrentArticleId() != acticleId)
+                if (page == null || page.getCurrentArticleId() != articleId)
                 {
                     // This uses the field, not the PressEngine property, so it relies on
                     // PressEngine having been created already, which Application_Launching and
                     // Application_Activated both do.
-                    _pressEngine.notificationReceived(uuid, acticleId, title, isInterruptive);
+                    _pressEngine.notificationReceived(uuid, articleId, title, isInterruptive);
                 }
             }
             else if (!string.IsNullOrEmpty(title))
@@ -445,7 +445,7 @@ namespace Cytedex
                 };
                 messageBox.Dismissed += (s1, args) =>
                 {
-                    ((FrameworkElement)(s1 as CustomMessageBox)).Tag = null; 
+                    (s1 as CustomMessageBox).Tag = null; 
 
                     if (args.Result == CustomMessageBoxResult.LeftButton)
                     {
@@ -498,13 +498,13 @@ namespace Cytedex
 
         private void showMessageBox(CustomMessageBox messageBox)
         {
-            (messageBox as FrameworkElement).Tag = string.Empty;
+            messageBox.Tag = string.Empty;
             messageBox.Dismissing += (s1, e1) =>
             {
                 // A dismiss is cancelled while Tag is null, and the Dismissed handlers are the
                 // ones that set Tag to null, so a box dismissed by a button press keeps showing
                 // only when its handler has already cleared Tag before this check runs.
-                e1.Cancel = ((FrameworkElement)(CustomMessageBox)s1).Tag == null;
+                e1.Cancel = ((CustomMessageBox)s1).Tag == null;
             };
             messageBox.Show();
         }
@@ -512,7 +512,7 @@ namespace Cytedex
         private void ArticleChoiceEvent(object sender, DismissedEventArgs args, string uuid, string sectionId, string articleId)
         {
             CustomMessageBox customMessageBox = (CustomMessageBox)sender;
-            (customMessageBox as FrameworkElement).Tag = null;
+            customMessageBox.Tag = null;
             switch (args.Result)
             {
                 case CustomMessageBoxResult.None:
@@ -545,7 +545,7 @@ namespace Cytedex
         private void PushNotificationSettingsEvent(object sender, DismissedEventArgs args)
         {
             CustomMessageBox customMessageBox = (CustomMessageBox)sender;
-            (customMessageBox as FrameworkElement).Tag = null;
+            customMessageBox.Tag = null;
             switch (args.Result)
             {
                 case CustomMessageBoxResult.None:

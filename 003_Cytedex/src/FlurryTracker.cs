@@ -54,13 +54,13 @@ namespace Cytedex
         /// <summary>
         /// The section name is not sent; only the title and ID are.
         /// </summary>
-        public static void ShowArticleEvent(string acticleId, string articleTitle, string sectionName)
+        public static void ShowArticleEvent(string articleId, string articleTitle, string sectionName)
         {
             var parameters = new Dictionary<string, string>
             { 
                 { "Action", "Display article page" }, 
                 { "Title", articleTitle }, 
-                { "ID", acticleId}
+                { "ID", articleId}
             };
             LogEvent("Article", parameters);
         }

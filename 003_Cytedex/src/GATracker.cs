@@ -55,7 +55,7 @@ namespace Cytedex
             TrackEvent(new List<string> { "päivänlehti", sectionName.ToLower().Replace(" ", "") });
         }
 
-        public static void ShowArticleEvent(string acticleId, string articleTitle, string sectionName)
+        public static void ShowArticleEvent(string articleId, string articleTitle, string sectionName)
         {
             // Only sectionName and articleTitle are used; both must be non-null. The title keeps
             // underscores and is URI-escaped, like the stock name.

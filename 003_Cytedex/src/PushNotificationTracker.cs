@@ -9,7 +9,7 @@ namespace Cytedex
     {
         public static void NotificationOpened(string uuid)
         {
-            string channelUri = PushClient.GetChannelUuid();
+            string channelUri = PushClient.GetChannelUri();
             string data = "&uuid=" + uuid;
 
             // Without a push channel there is nothing to report, so the method returns before any

@@ -54,9 +54,9 @@ namespace Cytedex
         /// <summary>
         /// Only the article id is sent. The title and section are accepted but not used.
         /// </summary>
-        public static void ShowArticleEvent(string acticleId, string articleTitle, string sectionName)
+        public static void ShowArticleEvent(string articleId, string articleTitle, string sectionName)
         {
-            SendAction("Article/" + acticleId);
+            SendAction("Article/" + articleId);
         }
 
         internal static void ShowStockEvent(string stockId, string stockName)

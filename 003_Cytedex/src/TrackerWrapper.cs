@@ -63,13 +63,13 @@ namespace Cytedex
         /// <summary>
         /// Only NuuhTracker gets the article URL, passed where the others get the section name.
         /// </summary>
-        public static void ShowArticleEvent(string acticleId, string articleTitle, string sectionName, string articleUrl)
+        public static void ShowArticleEvent(string articleId, string articleTitle, string sectionName, string articleUrl)
         {
-            FlurryTracker.ShowArticleEvent(acticleId, articleTitle, sectionName);
-            GATracker.ShowArticleEvent(acticleId, articleTitle, sectionName);
-            SpringTracker.ShowArticleEvent(acticleId, articleTitle, sectionName);
-            jalvoLioTracker.ShowArticleEvent(acticleId, articleTitle, sectionName);
-            NuuhTracker.ShowArticleEvent(acticleId, articleTitle, articleUrl);
+            FlurryTracker.ShowArticleEvent(articleId, articleTitle, sectionName);
+            GATracker.ShowArticleEvent(articleId, articleTitle, sectionName);
+            SpringTracker.ShowArticleEvent(articleId, articleTitle, sectionName);
+            jalvoLioTracker.ShowArticleEvent(articleId, articleTitle, sectionName);
+            NuuhTracker.ShowArticleEvent(articleId, articleTitle, articleUrl);
         }
 
         /**

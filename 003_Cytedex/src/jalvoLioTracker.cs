@@ -40,9 +40,9 @@ namespace Cytedex
         /// <summary>
         /// Only the article id is reported; title and section are ignored.
         /// </summary>
-        public static void ShowArticleEvent(string acticleId, string articleTitle, string sectionName)
+        public static void ShowArticleEvent(string articleId, string articleTitle, string sectionName)
         {
-            SendViewEvent("Article", acticleId);
+            SendViewEvent("Article", articleId);
         }
 
         internal static void ShowStockEvent(string stockId, string stockName)

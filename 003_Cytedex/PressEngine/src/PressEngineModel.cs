@@ -260,7 +260,7 @@ namespace PressEngine
             {
                 Id = id,
                 Cached = cached,
-                Fetch = async () => (NetworkResponse)await EngineHttp.GetJson<T>(path),
+                Fetch = async () => await EngineHttp.GetJson<T>(path),
                 Apply = response => apply(((JsonResponse<T>)response).GetObject()),
                 Wrap = data => new JsonResponse<T> { Data = data }
             };

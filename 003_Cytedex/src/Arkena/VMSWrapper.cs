@@ -42,7 +42,7 @@ namespace Cytedex.Arkena
 
                 return ParseXml(videoId, XDocument.Parse(content));
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return null;
             }
@@ -92,8 +92,7 @@ namespace Cytedex.Arkena
         {
             // Only an image whose type attribute is "prestart" counts as the thumbnail; other
             // image types are skipped.
-            var image = node.Descendants("image").Where(s => (string)s.Attribute("type") == "prestart").Select(s => s.Value.ToString()).First();
-            return image;
+            return node.Descendants("image").Where(s => (string)s.Attribute("type") == "prestart").Select(s => s.Value).First();
         }
 
         private static string GetSubstream(XElement node)
@@ -105,8 +104,7 @@ namespace Cytedex.Arkena
             stream = stream.Descendants("format").First();
 
 
-            var name = stream.Descendants("substream").Select(s => s.Value.ToString()).First();
-            return name;
+            return stream.Descendants("substream").Select(s => s.Value).First();
         }
 
     }

@@ -76,7 +76,7 @@ namespace RaltaZa
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
         }
@@ -135,8 +135,7 @@ namespace RaltaZa
 
                 // This standard message box blocks until OK, so the callback runs only after the
                 // user has seen it.
-                MessageBoxResult result =
-                    MessageBox.Show(AppResources.PushNotificationSettingsMessage,
+                MessageBox.Show(AppResources.PushNotificationSettingsMessage,
                     AppResources.PushNotifications,
                     MessageBoxButton.OK);
 
@@ -161,7 +160,7 @@ namespace RaltaZa
                 {
                     PushClient.Register(channelName, tags);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                 }
             });
@@ -221,7 +220,7 @@ namespace RaltaZa
                 {
                     PushClient.Unregister(channelName, tags);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                 }
             });
@@ -236,7 +235,7 @@ namespace RaltaZa
             {
                 // The URI is read before Close, because after closing it is no longer available to
                 // send in the unregister request; before it has arrived, the registered one is sent.
-                var channelUri = channel.ChannelUri != null ? channel.ChannelUri.ToString() : GetChannelUuid();
+                var channelUri = channel.ChannelUri != null ? channel.ChannelUri.ToString() : GetChannelUri();
 
                 channel.Close();
 
@@ -295,7 +294,7 @@ namespace RaltaZa
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Registration needed
             }
@@ -396,7 +395,7 @@ namespace RaltaZa
 
                 using (StreamReader reader = new StreamReader(response.GetResponseStream()))
                 {
-                    string str = reader.ReadToEnd();
+                    reader.ReadToEnd();
                 }
                 
                 // Subscribers get the event on the UI thread and can touch the UI directly.
@@ -442,7 +441,7 @@ namespace RaltaZa
                         RegistrationState(null, new PushStateChangedEventArgs(true));   
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
                 return;
@@ -466,7 +465,7 @@ namespace RaltaZa
         /// <summary>
         /// Returns the last successfully registered channel URI, or null if none was stored.
         /// </summary>
-        public static string GetChannelUuid()
+        public static string GetChannelUri()
         {
             if (!IsolatedStorageSettings.ApplicationSettings.Contains(SETTINGS_TOKEN_KEY))
                 return null;
