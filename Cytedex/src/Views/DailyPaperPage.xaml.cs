@@ -122,7 +122,7 @@ namespace Cytedex.Views
         /// </summary>
         protected void FlickEventHandler(object sender, FlickEventArgs args)
         {
-            if ((args.Direction == FlickEventArgs.FlickDirection.LEFT))
+            if (args.Direction == FlickEventArgs.FlickDirection.LEFT)
             {
                 if (sectionsPivot.SelectedIndex + 1 < sectionsPivot.Items.Count)
                 {
